@@ -1,0 +1,73 @@
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using MimeRel.Data.Api;
+using MimeRel.Data.Model;
+using MimeRel.Localization;
+using MimeRel.UI.Controls;
+
+namespace MimeRel.UI
+{
+    public partial class NewsOldPage : ContentPage
+    {
+        // App Instance
+        private App app;
+        private BusTravel coche;
+
+        public NewsOldPage(BusTravel coche)
+        {
+            Title = AppResources.LblNewsOld;
+            // Inicializar los componentes de la ventana xaml
+            InitializeComponent();
+            this.app = (App)Application.Current;
+            this.coche = coche;
+            // With a null coche the label stays empty.
+            if (this.coche != null)
+            {
+                lblBus.Text = this.coche.InternoDominio;
+            }
+        }
+
+        public async Task SetPage()
+        {
+            // Shows the overlay and disables reload, so a second load cannot start while one is
+            // running.
+            SetState(false);
+            if (coche != null && string.IsNullOrEmpty(coche.Dominio) == false)
+            {
+                // Hyphens are removed from Dominio before the request, e.g. "AB-123" is sent as
+                // "AB123".
+                await ApiHelper.Instance.GetOldNews(coche.Dominio.Replace("-", string.Empty),
+                    new TelrevioApi.ApiResultListener<NewsBus>(async (r) =>
+                    {
+                        newsOldList.SetNews(r);
+                        SetState(true);
+                    }),
+                    new ApiHelper.ErrorListener(async () =>
+                    {
+                        await DisplayAlert(AppResources.AppName, AppResources.NewsOldUpdateFail, AppResources.Accept);
+                        SetState(true);
+                    })
+                );
+            }
+            // Runs on every path, including a null coche or an empty Dominio, so the overlay never
+            // stays up when no request is made.
+            SetState(true);
+        }
+
+        /// <summary>
+        /// flag true means idle: the overlay is hidden and reload is enabled.
+        /// </summary>
+        private void SetState(bool flag)
+        {
+            progressMask.IsVisible = !flag;
+            progress.IsVisible = !flag;
+            btnReload.IsEnabled = (flag);
+        }
+
+        private async void btnReload_Clicked(object sender, EventArgs e)
+        {
+            await SetPage();
+        }
+    }
+}
