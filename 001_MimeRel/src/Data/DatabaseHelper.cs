@@ -278,7 +278,7 @@ namespace MimeRel.Data
                 return travel.EndTime;
             }
             var steps = GetTravelSteps();
-            return GetTravelEndTime(App.Database.TravelDate, steps);
+            return GetTravelEndTime(this.TravelDate, steps);
         }
 
         public DateTime GetTravelEndTime(DateTime? travelDate, List<TravelStep> steps)

@@ -6,7 +6,6 @@ using MimeRel.Localization;
 using Plugin.Badge.Abstractions;
 using MimeRel.Data.Model;
 using MimeRel.Data;
-using MimeRel.Common;
 
 namespace MimeRel.UI
 {

@@ -191,7 +191,7 @@ namespace MimeRel.UI
                     // user before it is sent.
                     point.Solucionado = 1;
 
-                    List<CheckListPoint> r = await ApiHelper.Instance.FixCheklistPoint(point);
+                    CheckListPoint r = await ApiHelper.Instance.FixCheklistPoint(point);
 
                     if (r != null)
                     {

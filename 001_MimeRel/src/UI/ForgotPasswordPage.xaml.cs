@@ -1,6 +1,6 @@
 using System;
 using MimeRel.Data.Api;
-using MimeRel.Data.Api.TelrevioApi;
+using static MimeRel.Data.Api.TelrevioApi;
 using MimeRel.Data.Model;
 
 using Xamarin.Forms;

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using MimeRel.Data;
 using MimeRel.Localization;
 using MimeRel.Utils;
-using Xamarin.Essentials;
+using System.Linq;
 using Xamarin.Forms;
 
 namespace MimeRel.UI
@@ -45,6 +45,14 @@ namespace MimeRel.UI
 
             app = ((App)Application.Current);
 			app.SetLastUse(System.DateTime.Now);
+            ListenForValidationRequest();
+            MessagingCenter.Subscribe<App>(this, "openScanner", async (App obj) =>
+            {
+                // The sender (CNRTViewerPage) sits above the tabs; going back to them shows the scanner.
+                if (Navigation.NavigationStack.Contains(this) && Navigation.NavigationStack.Last() != this)
+                    await Navigation.PopAsync();
+                OpenScanner();
+            });
             MessagingCenter.Subscribe<App>(this, "AppResumed", (App obj) =>
             {
             });
@@ -117,9 +125,20 @@ namespace MimeRel.UI
         {
             MessagingCenter.Subscribe<App>(this, "ScheduleQrValidation", (App obj) =>
             {
+                validationCancelled = false;
                 RunValidationTask();
             });
+            MessagingCenter.Subscribe<App>(this, "CancelQrValidation", (App obj) =>
+            {
+                validationCancelled = true;
+            });
         }
+
+        /// <summary>
+        /// Set by "CancelQrValidation" (background validation turned off): a failed validation
+        /// then does not reschedule itself.
+        /// </summary>
+        bool validationCancelled;
 
         /// <summary>
         /// Delay is in seconds: 1 waits 1000 ms, and null waits AutoRefreshFrequency seconds, so 30
@@ -136,7 +155,7 @@ namespace MimeRel.UI
                 var progress = new cProgress();
                 progress.ValidateCodes((success, foundData) =>
                 {
-                    if (!success)
+                    if (!success && !validationCancelled)
                         RunValidationTask();
                 });
             });
@@ -172,9 +191,15 @@ namespace MimeRel.UI
         protected override void OnDisappearing()
         {  
             base.OnDisappearing();
-            MessagingCenter.Unsubscribe<App>(this, "openScanner");
-            MessagingCenter.Unsubscribe<App>(this, "ScheduleQrValidation");
-            MessagingCenter.Unsubscribe<App>(this, "TravelExpired");
+            // Pages pushed or shown modally over the tabs send these messages, so they stop only
+            // once the tabs have left the navigation stack.
+            if (!Navigation.NavigationStack.Contains(this))
+            {
+                MessagingCenter.Unsubscribe<App>(this, "openScanner");
+                MessagingCenter.Unsubscribe<App>(this, "ScheduleQrValidation");
+                MessagingCenter.Unsubscribe<App>(this, "CancelQrValidation");
+                MessagingCenter.Unsubscribe<App>(this, "TravelExpired");
+            }
             _lastActivePage?.Active(false);
         }
 

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 using MimeRel.Localization;
 using MimeRel.Data.Api;
 using MimeRel.Data.Model;
-using MimeRel.Data.Api.TelrevioApi;
+using static MimeRel.Data.Api.TelrevioApi;
 
 namespace MimeRel.UI
 {

@@ -60,6 +60,18 @@ namespace MimeRel.UI
             app.SetLastUse(DateTime.Now);
             viajes = travels;
             timeUser = App.TimeUserLogged;
+            // The handler is attached once, before SetPickerTravels sets SelectedItem, so the first
+            // selection already fills the origin, destination and time labels.
+            pickViaje.SelectedIndexChanged += (s, e) => {
+                Travel viajeOption = pickViaje.SelectedItem as Travel;
+                if (viajeOption != null)
+                {
+                    lblOrigen.Text = viajeOption.DescripcionLocalidadOrigen;
+                    lblDestino.Text = viajeOption.DescripcionLocalidadDestino;
+                    lblSalida.Text = viajeOption.FechaSale.ToString("dd/MM/yyyy HH:mm");
+                    lblLlegada.Text = viajeOption.FechaLlega.ToString("dd/MM/yyyy HH:mm");
+                }
+            };
             SetPickerTravels();
          
         }
@@ -70,19 +82,6 @@ namespace MimeRel.UI
             {
                 pickViaje.ItemsSource = null;
                 pickViaje.ItemsSource = viajes.OrderBy(o => o.FechaSale).ToList();
-                // The handler is attached before the loop below sets SelectedItem, so the first
-                // selection already fills the origin, destination and time labels.
-                pickViaje.SelectedIndexChanged += (s, e) => {
-                    Travel viajeOption = pickViaje.SelectedItem as Travel;
-                    if (viajeOption != null)
-                    {
-                        lblOrigen.Text = viajeOption.DescripcionLocalidadOrigen;
-                        lblDestino.Text = viajeOption.DescripcionLocalidadDestino;
-                        lblSalida.Text = viajeOption.FechaSale.ToString("dd/MM/yyyy HH:mm");
-                        lblLlegada.Text = viajeOption.FechaLlega.ToString("dd/MM/yyyy HH:mm");
-                    }
-                };
-
                 // This leaves the trip with the earliest FechaSale selected. When departures are
                 // equal, the first one in viajes is kept, because the comparison is strict.
                 foreach(Travel i in viajes)

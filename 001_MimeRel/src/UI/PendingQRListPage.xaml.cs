@@ -147,7 +147,7 @@ namespace MimeRel.UI
                         item.ValidadoPreviamente = result.validadoPreviamente;
                         // The result is persisted before the handler runs, so a later item's
                         // failure in the chain does not lose earlier results.
-                        database.SaveItem<QrCode>(item);
+                        database.SaveItem(item);
                         handler(true);
                     }),
                     new ApiHelper.ErrorListener(delegate ()
@@ -172,7 +172,7 @@ namespace MimeRel.UI
                             item.IsValid = result.status;
                             item.InvalidReason = result.message;
                             item.ValidadoPreviamente = result.validadoPreviamente;
-                            database.SaveItem<QrCode>(item);
+                            database.SaveItem(item);
                             handler(true);
                         }),
                         new ApiHelper.ErrorListener(delegate ()

@@ -11,6 +11,14 @@ namespace MimeRel.UI
 
         #region layout
 
+        // The named elements InitializeComponent builds; the page has no XAML to declare them.
+        StackLayout LayMain, LayTicketNumber, LayPassenger, LayQrData, LayPrevValidated;
+        StackLayout LayTicketInvalid, LayTicketPending, LayTicketOperator, LayValidating;
+        ScrollView LayScrollTicketInfo;
+        Label LblButacaHeader, LblTicketNumberTitle, LblTicketNumber, LblName, LblDNI, LblButaca, LblDateTime;
+        Label LblEmpresa, LblViaje, LblTramoOrigen, LblTramoDestino, LblValidadoPrev, LblTicketInvalidTitle, LblTicketInvalidMsg;
+        Button BtnClose;
+
         private void InitializeComponent()
         {
             Title = Translate("TitleValidacionBoleto");

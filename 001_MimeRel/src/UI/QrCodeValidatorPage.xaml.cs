@@ -1,7 +1,7 @@
 using System;
 using MimeRel.Data;
 using MimeRel.Data.Api;
-using MimeRel.Data.Api.TelrevioApi;
+using static MimeRel.Data.Api.TelrevioApi;
 using MimeRel.Data.Model;
 using MimeRel.Localization;
 using MimeRel.Utils;
@@ -15,6 +15,7 @@ namespace MimeRel.UI
         QrCode qrCode;
         DNICode dniCode;
 
+        public delegate void CompletionHandler(bool success);
         public CompletionHandler completionHandler = null;
 
         public QrCodeValidatorPage()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using MimeRel.Localization;
-using Xamarin.Essentials;
 using MimeRel.Data.Model;
 using MimeRel.Data.Api;
 

@@ -1,6 +1,5 @@
 using System;
 
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MimeRel.Utils;

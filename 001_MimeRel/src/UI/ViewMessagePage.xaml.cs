@@ -4,7 +4,6 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MimeRel.Data.Model;
-using MimeRel.Services;
 
 namespace MimeRel.UI
 {

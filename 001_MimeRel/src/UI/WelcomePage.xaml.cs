@@ -5,11 +5,9 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MimeRel.Data.Model;
-using MimeRel.Data.Api.TelrevioApi;
+using static MimeRel.Data.Api.TelrevioApi;
 using MimeRel.Data.Api;
 using MimeRel.Data;
-using MimeRel.Validaciones;
-using MimeRel.Helpers;
 
 namespace MimeRel.UI
 {

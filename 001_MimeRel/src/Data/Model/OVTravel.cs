@@ -110,6 +110,12 @@ namespace MimeRel.Data.Model
         [JsonProperty("AntiguedadMin")]
         public long AntiguedadMin { get; set; }
 
+        [JsonProperty("Patente")]
+        public string Patente { get; set; }
+
+        [JsonProperty("Interno")]
+        public string Interno { get; set; }
+
         /// <summary>
         /// Ida and Vuelta are not filled by the JSON keys shown here, so they must be assigned
         /// before any time property is read.
@@ -223,11 +229,40 @@ namespace MimeRel.Data.Model
                 {
                     // The output format differs from the input format and uses the current
                     // culture's month names.
-                    return DateTime.ParseExact(Vuelta.FechaInicioVuelta + " " + Vuelta.HoraInicioVuelta, "dd-MM-yyyy HH:mm", CultureInfo.InvariantCulture).ToString("dd-MMM-yyyy H:ss");
+                    return DateTime.ParseExact(Vuelta.FechaInicioVuelta + " " + Vuelta.HoraInicioVuelta, "dd-MM-yyyy HH:mm", CultureInfo.InvariantCulture).ToString("dd-MMM-yyyy H:mm");
                 }
                 else
                 {
                     return "NO HAY";
+                }
+            }
+        }
+
+        /// <summary>
+        /// The places of the outbound leg, for example "Córdoba - Rosario".
+        /// </summary>
+        [Ignore]
+        public string LocalesIda
+        {
+            get
+            {
+                return Ida.LocalidadInicioIda + " - " + Ida.LocalidadFinIda;
+            }
+        }
+
+        [Ignore]
+        public string LocalesVuelta
+        {
+            get
+            {
+                // Like ReturnTime, only "S" has a return leg; a one-way order shows nothing.
+                if (IdaVuelta == "S")
+                {
+                    return Vuelta.LocalidadInicioVuelta + " - " + Vuelta.LocalidadFinVuelta;
+                }
+                else
+                {
+                    return "";
                 }
             }
         }

@@ -65,6 +65,14 @@ namespace MimeRel.UI.Controls
         }
 
         /// <summary>
+        /// Shows the image of the value: unanswered (null), yes or no.
+        /// </summary>
+        private void SetValue(bool? v)
+        {
+            Source = v == null ? NA : v.Value ? CHECK : UNCHECK;
+        }
+
+        /// <summary>
         /// Each tap cycles unanswered to yes, to no, and back to unanswered. Read-only marks ignore
         /// taps and keep their value.
         /// </summary>

@@ -1,0 +1,10 @@
+namespace MimeRel.Utils
+{
+    /// <summary>
+    /// Implemented by each platform head (DependencyService).
+    /// </summary>
+    public interface IKeyboardHelper
+    {
+        void HideKeyboard();
+    }
+}
