@@ -93,11 +93,16 @@ namespace MimeRel
         /// <summary>
         /// Ends the session once the stored trip is over: its data is cleared, "TravelExpired" is
         /// sent and the sign-in page replaces everything. Called again whenever a trip opens or
-        /// is refreshed; only the last call counts.
+        /// is refreshed; only the last call counts. Nothing is scheduled while no trip is stored
+        /// (the welcome page calls it before a trip is chosen).
         /// </summary>
         public void ScheduleAutoLogout()
         {
             var schedule = ++autoLogoutSchedule;
+            if (string.IsNullOrEmpty(Database.TravelNumber))
+            {
+                return;
+            }
             var wait = Database.GetTravelEndTime() - DateTime.Now;
             if (wait < TimeSpan.Zero)
             {
@@ -105,7 +110,7 @@ namespace MimeRel
             }
             Device.StartTimer(wait, () =>
             {
-                if (schedule != autoLogoutSchedule)
+                if (schedule != autoLogoutSchedule || string.IsNullOrEmpty(Database.TravelNumber))
                 {
                     return false;
                 }

@@ -89,9 +89,9 @@ namespace MimeRel.Droid
             else
             {
                 try {
-                    // Custom keyboards built with Keyboard.Create keep their flags in a non-public
+                    // Custom keyboards built with Keyboard.Create keep their flags in a public
                     // Flags property, read here by reflection.
-                    var flagsList = keyboard.GetType().GetProperty("Flags", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                    var flagsList = keyboard.GetType().GetProperty("Flags", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
                     var flags = (KeyboardFlags)flagsList.GetValue(keyboard);
 
                     result = InputTypes.ClassText;

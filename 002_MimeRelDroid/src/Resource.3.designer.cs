@@ -5,6 +5,22 @@ namespace MimeRel.Droid {
 	
 	public partial class Resource {
 		
+		public partial class Drawable {
+			
+			// aapt resource value: 0x7f08008f
+			public const int ic_action_camera = 2131230863;
+			
+			// aapt resource value: 0x7f0800a3
+			public const int icon_keyboard = 2131230883;
+			
+			static Drawable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable() {
+			}
+		}
+		
 		public partial class Styleable {
 			
 			private Styleable() {
