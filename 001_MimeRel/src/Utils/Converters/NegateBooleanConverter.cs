@@ -1,22 +1,9 @@
-using System;
-using System.Globalization;
-using Xamarin.Forms;
-
 namespace MimeRel.Utils
 {
     /// <summary>
-    /// true to false and back; null counts as false.
+    /// The name PendingQRListPage's XAML uses for InverseBoolConverter.
     /// </summary>
-    public class NegateBooleanConverter : IValueConverter
+    public class NegateBooleanConverter : InverseBoolConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return !(value is bool b && b);
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return !(value is bool b && b);
-        }
     }
 }
