@@ -111,7 +111,7 @@ namespace Xamarin.Forms.Platform.Android
             return response.IsSuccessStatusCode ? await response.Content.ReadAsStreamAsync().ConfigureAwait(false) : null;
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage on the phone stand-in.");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppIsolatedStorage();
 
         // As Android: a VIEW intent for the URI; throws ActivityNotFoundException when no app handles it.
         public void OpenUriAction(Uri uri) => PhoneHost.OpenOtherApp(uri);
