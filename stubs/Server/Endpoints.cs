@@ -52,6 +52,16 @@ namespace MimeRel.Server
             app.MapPost("/yag/viajes/inspecciones", async (HttpRequest r) => Send(store.SaveChecklist(await Body(r))));
             app.MapPut("/yag/viajes/inspecciones", async (HttpRequest r) => Send(store.FixChecklistPoint(await Body(r))));
             app.MapGet("/yag/conductores/search", (HttpRequest r) => Send(store.SearchDriver(Q(r, "DNI"))));
+
+            // Static pictures (e.g. the one a push notification links to).
+            app.MapGet("/imagenes/{name}", (string name) => Picture(name));
+        }
+
+        /// <summary>A picture shipped with the server (imagenes/*.png, embedded); 404 when there is none.</summary>
+        static IResult Picture(string name)
+        {
+            var stream = typeof(Endpoints).Assembly.GetManifestResourceStream("MimeRel.Server.imagenes." + name);
+            return stream == null ? Results.NotFound() : Results.Stream(stream, "image/png");
         }
 
         /// <summary>A query parameter (names match case-insensitively); null when absent.</summary>

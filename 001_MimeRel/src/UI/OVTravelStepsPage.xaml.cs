@@ -30,6 +30,12 @@ namespace MimeRel.UI
             ListSteps.ItemsSource = new List<OVTravelStepList> { idas, vueltas };
         }
 
+        void Handle_Refreshing(object sender, EventArgs e)
+        {
+            // The stops shown are the stored trip's, so there is nothing to fetch: the pull just ends.
+            ListSteps.EndRefresh();
+        }
+
         void Handle_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             if (ListSteps.SelectedItem == null)

@@ -25,5 +25,18 @@ namespace MimeRel.UI
             // Pops the topmost popup.
             PopupNavigation.Instance.PopAsync();
         }
+
+        /// <summary>
+        /// The picture opens full screen; the popup closes first, since it would stay above it.
+        /// </summary>
+        public async void OnImageTapped(object sender, EventArgs eventArgs)
+        {
+            var message = (VBNotifMessage)BindingContext;
+            if (string.IsNullOrEmpty(message.ImageLocalName))
+                return;
+            await PopupNavigation.Instance.PopAsync();
+            var app = (App)Application.Current;
+            await app.MainPage.Navigation.PushModalAsync(app.GetNavigationPage(new FullScreenImagePage(message.ImageLocalName)));
+        }
     }
 }

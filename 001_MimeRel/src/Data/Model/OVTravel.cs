@@ -207,6 +207,16 @@ namespace MimeRel.Data.Model
             }
         }
 
+        /// <summary>
+        /// The drivers as JSON: the form they keep in the stored row, since SQLite holds no lists.
+        /// </summary>
+        [JsonIgnore]
+        public string ConductoresJson
+        {
+            get { return JsonConvert.SerializeObject(Conductores); }
+            set { Conductores = value == null ? null : JsonConvert.DeserializeObject<List<Driver>>(value); }
+        }
+
         [Ignore]
         public DateTime StartTime
         {
