@@ -62,6 +62,7 @@ namespace MimeRel.UI
                                 App.Database.SaveUser(user);
 
                                 App.TimeUserLogged = result;
+                                App.TimeUserSupportLogged = null;
                                 var page = new WelcomPage();
                                 await Navigation.PushAsync(page).ContinueWith((t) => Device.BeginInvokeOnMainThread(() => page.SetPage()));
                                 break;
