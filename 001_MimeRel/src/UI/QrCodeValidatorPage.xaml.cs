@@ -292,6 +292,12 @@ namespace MimeRel.UI
                     qrCode.ID = stored.ID;
                 }
 
+                // The scan itself is kept once per document: the retry sends it again by document.
+                if (db.GetDNICode(dniCode.dni) == null)
+                {
+                    db.SaveItem(dniCode);
+                }
+
                 // A DNI check has no ticket data, so the person and scan time are copied onto the
                 // QrCode before it is queued.
                 qrCode.DNI = dniCode.dni;

@@ -96,6 +96,11 @@ namespace MimeRel.UI
             button.Clicked += delegate
             {
                 NavigationPage manualPage = ((App)App.Current).GetNavigationPage(new ManualValidationPage());
+                // As with the validator, the scanner removed while the modal was shown is rebuilt on close.
+                manualPage.Disappearing += delegate (object sender2, EventArgs e2)
+                {
+                    ValidateAndLoadScanner();
+                };
                 Navigation.PushModalAsync(manualPage);
             };
             if (Device.RuntimePlatform == Device.Android)
@@ -195,18 +200,16 @@ namespace MimeRel.UI
                         {
                             Uri webSite = new Uri(m.Groups[2].Value);
                             // Only that host or its subdomains are opened. A matching QR with any
-                            // other host is ignored, and analysis stays paused.
+                            // other host is ignored.
                             if (string.Equals(webSite.Host, "cnrt.gob.ar", StringComparison.OrdinalIgnoreCase)
                                 || webSite.Host.EndsWith(".cnrt.gob.ar", StringComparison.OrdinalIgnoreCase))
                             {
                                 Device.OpenUri(webSite);
                             }
                         }
-                        else
-                        {
 
-                            zxing.IsAnalyzing = true;
-                        }
+                        // Either way the scanner reads again.
+                        zxing.IsAnalyzing = true;
                     }
                     else
                     {
