@@ -23,8 +23,13 @@ namespace MimeRel.Droid
             global::Xamarin.Forms.Forms.Init(this, bundle);
             FloatingActionButtonRenderer.Initialize();
 
-            // AutoRefreshFrequency is in seconds; the job is scheduled in whole minutes.
-            MessagingCenter.Subscribe<App>(this, "ScheduleQrValidation", (sender) => SyncJob.Schedule(this, App.Database.AutoRefreshFrequency / 60));
+            // AutoRefreshFrequency is in seconds; the job is scheduled in whole minutes, and only
+            // while background validation is on.
+            MessagingCenter.Subscribe<App>(this, "ScheduleQrValidation", (sender) =>
+            {
+                if (App.Database.IsAutoRefreshEnabled)
+                    SyncJob.Schedule(this, App.Database.AutoRefreshFrequency / 60);
+            });
             MessagingCenter.Subscribe<App>(this, "CancelQrValidation", (sender) => SyncJob.Cancel(this));
 
             LoadApplication(new App());

@@ -50,6 +50,20 @@ namespace MimeRel.Tests
         }
 
         [Fact]
+        public void QueuedScanSchedulesNoSyncJobWhileBackgroundValidationIsOff()
+        {
+            using (var app = new AppSession())
+            {
+                app.OpenTrip();
+                app.Run("tap icon_settings", "toggle ChkEnableBackgroundRefresh", "tap ic_action_close");
+                app.Server.Stop();
+                var screen = app.Run("tab 2", "answer Allow", "scan QR_CODE " + Ticket);
+                Assert.Contains("Validación pendiente", screen);
+                Assert.Empty(PhoneHost.ScheduledJobs);
+            }
+        }
+
+        [Fact]
         public void FailedSyncIsRetriedAndARunWithTheServerBackSendsTheQueuedValidation()
         {
             using (var app = new AppSession())
