@@ -31,5 +31,14 @@ namespace Rg.Plugins.Popup.Pages
             PopupNavigation.Instance.RemovePageAsync(this);
             return true;
         }
+
+        /// <summary>
+        /// Not handled unless a popup overrides it, so the platform closes the popup on back
+        /// (Page's own handling would pop a modal page of the app instead).
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            return false;
+        }
     }
 }
