@@ -442,37 +442,11 @@ namespace MimeRel.Server
 
                 if (order.Ida != null)
                 {
-                    item["Ida"] = new JsonObject
-                    {
-                        ["IdTrazaIda"] = order.Ida.IdTraza,
-                        ["LocalidadInicioIda"] = order.Ida.LocalidadInicio,
-                        ["LocalidadFinIda"] = order.Ida.LocalidadFin,
-                        ["IdLocalidadInicioIda"] = order.Ida.IdLocalidadInicio,
-                        ["IdLocalidadFinIda"] = order.Ida.IdLocalidadFin,
-                        ["KmsIda"] = order.Ida.Kms,
-                        ["FechaInicioIda"] = At(order.Ida.InicioMin).ToString("dd-MM-yyyy", Inv),
-                        ["HoraInicioIda"] = At(order.Ida.InicioMin).ToString("HH:mm", Inv),
-                        ["FechaFinIda"] = At(order.Ida.FinMin).ToString("dd-MM-yyyy", Inv),
-                        ["HoraFinIda"] = At(order.Ida.FinMin).ToString("HH:mm", Inv),
-                        ["DuracionIda"] = (long)(order.Ida.FinMin - order.Ida.InicioMin),
-                    };
+                    item["Ida"] = OvLeg(order.Ida, "Ida");
                 }
                 if (order.Vuelta != null)
                 {
-                    item["Vuelta"] = new JsonObject
-                    {
-                        ["IdTrazaVuelta"] = order.Vuelta.IdTraza,
-                        ["LocalidadInicioVuelta"] = order.Vuelta.LocalidadInicio,
-                        ["LocalidadFinVuelta"] = order.Vuelta.LocalidadFin,
-                        ["IdLocalidadInicioVuelta"] = order.Vuelta.IdLocalidadInicio,
-                        ["IdLocalidadFinVuelta"] = order.Vuelta.IdLocalidadFin,
-                        ["KmsVuelta"] = order.Vuelta.Kms,
-                        ["FechaInicioVuelta"] = At(order.Vuelta.InicioMin).ToString("dd-MM-yyyy", Inv),
-                        ["HoraInicioVuelta"] = At(order.Vuelta.InicioMin).ToString("HH:mm", Inv),
-                        ["FechaFinVuelta"] = At(order.Vuelta.FinMin).ToString("dd-MM-yyyy", Inv),
-                        ["HoraFinVuelta"] = At(order.Vuelta.FinMin).ToString("HH:mm", Inv),
-                        ["DuracionVuelta"] = (long)(order.Vuelta.FinMin - order.Vuelta.InicioMin),
-                    };
+                    item["Vuelta"] = OvLeg(order.Vuelta, "Vuelta");
                 }
                 item["ParadasIda"] = OvStops(order.ParadasIda);
                 item["ParadasVuelta"] = OvStops(order.ParadasVuelta);
@@ -486,6 +460,25 @@ namespace MimeRel.Server
 
                 return new Reply(200, new JsonObject { ["Item"] = item });
             }
+        }
+
+        /// <summary>One leg of an OV order; its keys end with the leg's name ("Ida" or "Vuelta").</summary>
+        JsonObject OvLeg(SeedLeg leg, string name)
+        {
+            return new JsonObject
+            {
+                ["IdTraza" + name] = leg.IdTraza,
+                ["LocalidadInicio" + name] = leg.LocalidadInicio,
+                ["LocalidadFin" + name] = leg.LocalidadFin,
+                ["IdLocalidadInicio" + name] = leg.IdLocalidadInicio,
+                ["IdLocalidadFin" + name] = leg.IdLocalidadFin,
+                ["Kms" + name] = leg.Kms,
+                ["FechaInicio" + name] = At(leg.InicioMin).ToString("dd-MM-yyyy", Inv),
+                ["HoraInicio" + name] = At(leg.InicioMin).ToString("HH:mm", Inv),
+                ["FechaFin" + name] = At(leg.FinMin).ToString("dd-MM-yyyy", Inv),
+                ["HoraFin" + name] = At(leg.FinMin).ToString("HH:mm", Inv),
+                ["Duracion" + name] = (long)(leg.FinMin - leg.InicioMin),
+            };
         }
 
         static JsonObject OvStops(List<SeedOvStop> stops)
