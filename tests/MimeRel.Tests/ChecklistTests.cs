@@ -10,7 +10,7 @@ namespace MimeRel.Tests
     /// <summary>
     /// The vehicle checklist and the fault reports, opened from the trip selection page.
     /// Seed: trip 1520 (running) has buses 512 (no checklist) and 547 (checklist by 1002, point 2
-    /// failed, point 5 solved); trip 1498 (arrived) has bus 388; trip 1604 has no bus.
+    /// failed, point 5 solved); trip 1498 (arrived) has buses 388 and 547; trip 1604 has no bus.
     /// </summary>
     public class ChecklistTests
     {
@@ -67,6 +67,12 @@ namespace MimeRel.Tests
                 Assert.Contains("[picker pickCoches: 512 - AB123CD]", screen);
                 Assert.Contains("1. Luces y señalización | [chkNA: na]", screen);
                 Assert.Contains("5. Limpieza interior y baños | [chkNA: na]", screen);
+
+                // After another driver's checklist, a bus with none shows the signed-in driver again.
+                Assert.Contains("CARLOS GOMEZ", app.Run("pick pickCoches 2"));
+                screen = app.Run("pick pickCoches 1");
+                Assert.Contains("JUAN PEREZ", screen);
+                Assert.DoesNotContain("CARLOS GOMEZ", screen);
 
                 // n/a -> yes -> no -> n/a
                 Assert.Contains("3. Frenos | [chkNA: check]", app.Run("tap itms/3/chkNA"));
@@ -154,6 +160,11 @@ namespace MimeRel.Tests
                 Assert.DoesNotContain("PUERTA TRASERA", screen);
                 screen = Settle(app, app.Run("back", "back", "tap btnNews"));
                 Assert.Contains("Novedades enviadas", screen);
+
+                // The other bus of the trip was not sent: reports can be added for it.
+                screen = Settle(app, app.Run("pick pickCoches 2"));
+                Assert.Contains("Sin novedades", screen);
+                Assert.Contains("[btnOpenAdd: Agregar novedad]", screen);
             }
         }
 

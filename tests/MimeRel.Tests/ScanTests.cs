@@ -51,6 +51,11 @@ namespace MimeRel.Tests
 
                 screen = app.Run("scan QR_CODE " + TicketSeat1);
                 Assert.Contains("Validado previamente\nSí", screen);
+
+                // A QR that is not a ticket is a failed validation, and the scanner reads again.
+                screen = app.Run("tap BtnClose", "scan QR_CODE esto no es un boleto");
+                Assert.Contains("Boleto inválido", screen);
+                Assert.Contains("scanning QR_CODE, PDF_417", app.Run("tap BtnClose"));
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
+using MimeRel.Data.Model;
+using Xamarin.Forms;
 using Xunit;
 
 namespace MimeRel.Tests
@@ -134,9 +136,11 @@ namespace MimeRel.Tests
                 screen = app.Run("tap imgRefresh");
                 Assert.Contains("[picker pickViaje: 1520 - ", screen);
 
+                var chosen = (Travel)((Picker)app.Phone.Find("pickViaje")).SelectedItem;
                 screen = app.Run("tap btnTravel");
                 Assert.Contains("TravelListPage", screen);
                 Assert.Contains("Nro. de viaje  1520", screen);
+                Assert.Equal(chosen.FechaSale.Date, App.Database.TravelDate);
                 screen = app.Run("tab 4");
                 Assert.Contains("A-100231", screen);
 

@@ -119,9 +119,8 @@ namespace MimeRel.UI
 
                                 checkList.FuncFix = async (CheckListPoint p) => { return await Fix(p); };
 
-                                // The user label switches from the logged-in user to the
-                                // checklist's author, and it is not reset when another vehicle is
-                                // picked.
+                                // The user label shows the checklist's author; a vehicle with no
+                                // checklist shows the logged-in user again.
                                 lblUser.Text = rChk.Empleado;
 
                                 if (rChk != null && rChk.Puntos != null && rChk.Puntos.Count > 0)
@@ -136,6 +135,7 @@ namespace MimeRel.UI
                             },
                             () =>
                             {
+                                lblUser.Text = App.TimeUserLogged.Item.Nombre;
                                 btnSend.IsVisible = true;
 
                                 if (!App.IsOperator())

@@ -303,9 +303,8 @@ namespace MimeRel.UI
                                     {
                                         App.Database.SaveTravel(result);
                                         App.Database.TravelNumber = travelNumber;
-                                        // The stored travel date is always today, not the trip's
-                                        // departure date.
-                                        App.Database.TravelDate = DateTime.Today;
+                                        // The trip's end time is laid out from its departure date.
+                                        App.Database.TravelDate = viaje.FechaSale;
                                         // The route sheet and catering are refreshed before the
                                         // main page opens.
                                         await RefreshHojaRuta();

@@ -346,6 +346,7 @@ namespace MimeRel.UI {
                 this.btnSendNoNews.IsVisible = flag.Value;
                 this.newsList.IsVisible = (flag.Value == false);
                 this.btnSend.IsVisible = (flag.Value == false);
+                this.btnOpenAdd.IsVisible = true;
             }
             else {
                 this.lblNoNews.IsVisible = false;
@@ -368,8 +369,6 @@ namespace MimeRel.UI {
         /// </summary>
         private void SetNewsSended() {
             this.SetNoNews();
-            // Nothing in this file sets this back to visible, so Add stays hidden even after
-            // switching to a bus that has not been sent.
             this.btnOpenAdd.IsVisible = false;
             this.lblNewsSended.IsVisible = true;
             if (MimeRel.App.IsOperator()) {

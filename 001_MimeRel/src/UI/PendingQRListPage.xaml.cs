@@ -63,8 +63,8 @@ namespace MimeRel.UI
         private void ListenForSync() {
             MessagingCenter.Subscribe<QrCode>(this, "QrCodeValidated", (qrCode) => {
                 Device.BeginInvokeOnMainThread( () => {
-                    // IndexOf relies on QrCode equality; if the sender's instance is not the one
-                    // in this list and QrCode does not override Equals, nothing is updated.
+                    // IndexOf relies on QrCode equality: QrCode compares stored codes by ID, so the
+                    // row is found and updated even when the sender's instance is another copy.
                     int index = codes.IndexOf(qrCode);
                     if (index >= 0 && index < codes.Count) {
                         var item = codes[index];

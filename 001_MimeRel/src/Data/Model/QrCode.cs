@@ -16,7 +16,7 @@ namespace MimeRel.Data.Model
         /// <summary>
         /// "SERIE-BOLETO", e.g. "A12-3456".
         /// </summary>
-        public string NroBoleto { get; set; }
+        public string NroBoleto { get; set; } = string.Empty;
 
         public string DNI { get; set; }
 
