@@ -58,7 +58,15 @@ namespace Xamarin.Forms.Platform.Android
         public static IList<Uri> OpenedUris { get; } = new List<Uri>();
 
         /// <summary>URI schemes some installed app handles.</summary>
-        public static ISet<string> InstalledSchemes { get; } = new HashSet<string>(DefaultSchemes, StringComparer.OrdinalIgnoreCase);
+        public static ISet<string> InstalledSchemes { get; } = new HashSet<string>(PhoneSchemes(), StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The schemes of the phone's apps: the defaults, plus the MIMEREL_APPS setting (the schemes
+        /// of further installed apps, comma-separated, e.g. "waze").</summary>
+        static IEnumerable<string> PhoneSchemes()
+        {
+            var apps = Environment.GetEnvironmentVariable("MIMEREL_APPS") ?? "";
+            return DefaultSchemes.Concat(apps.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0));
+        }
 
         internal static global::Android.Content.PM.PackageManager Packages { get; } = new global::Android.Content.PM.PackageManager();
 
@@ -73,6 +81,8 @@ namespace Xamarin.Forms.Platform.Android
         public static void Launch(Assembly head)
         {
             PhoneHost.head = head;
+            Plugin.Permissions.CrossPermissions.AppSettingsOpened -= OpenAppSettings;
+            Plugin.Permissions.CrossPermissions.AppSettingsOpened += OpenAppSettings;
             Invoke(() =>
             {
                 if (formsActivity != null && !formsActivity.IsDestroyed)
@@ -199,7 +209,7 @@ namespace Xamarin.Forms.Platform.Android
             lastDialogsVersion = dialogsVersion;
             OpenedUris.Clear();
             InstalledSchemes.Clear();
-            foreach (var scheme in DefaultSchemes)
+            foreach (var scheme in PhoneSchemes())
                 InstalledSchemes.Add(scheme);
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static)?.Invoke(null, null);
             Application.Current = null;
@@ -304,6 +314,18 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (!InstalledSchemes.Contains(uri.Scheme))
                 throw new ActivityNotFoundException("No Activity found to handle Intent { act=" + Intent.ActionView + " dat=" + uri + " }");
+            BringToFront(uri);
+        }
+
+        /// <summary>The app opens its own screen of the system settings: the Settings app comes to the
+        /// front with it, until Back.</summary>
+        static void OpenAppSettings()
+        {
+            BringToFront(new Uri("app-settings:MimeRel"));
+        }
+
+        static void BringToFront(Uri uri)
+        {
             OpenedUris.Add(uri);
             otherApp = uri;
             Post(() =>
