@@ -1,8 +1,12 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using MimeRel.Phone;
 using MimeRel.Server;
 using Xamarin.Forms.Platform.Android;
+using ZXing.Net.Mobile.Forms;
 
 namespace MimeRel.Tests
 {
@@ -65,12 +69,64 @@ namespace MimeRel.Tests
             return Run("tap btnTravel");
         }
 
+        /// <summary>
+        /// The camera decodes a code in two frames before the app has handled the first one, and
+        /// returns the screen afterwards.
+        /// </summary>
+        public string ScanTwice(ZXing.BarcodeFormat format, string text)
+        {
+            var camera = (ZXingScannerView)Phone.Find("zxing");
+            var result = new ZXing.Result(text, null, null, format);
+            PhoneHost.Invoke(() =>
+            {
+                camera.RaiseScanResult(result);
+                camera.RaiseScanResult(result);
+            });
+            return Phone.Show();
+        }
+
         public void Dispose()
         {
             PhoneHost.Reset();
             Server.Dispose();
             Environment.SetEnvironmentVariable("MIMEREL_DATA_DIR", null);
             try { Directory.Delete(dataDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
+    }
+
+    /// <summary>
+    /// A gateway in front of a server that is down: it answers every request on 127.0.0.1 with
+    /// an empty 502. The app is pointed at it while it runs.
+    /// </summary>
+    public sealed class EmptyReplyServer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        readonly string previousUrl = Environment.GetEnvironmentVariable("MIMEREL_API_URL");
+
+        public EmptyReplyServer()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    context.Response.StatusCode = 502;
+                    context.Response.Close();
+                }
+            });
+            Environment.SetEnvironmentVariable("MIMEREL_API_URL", "http://127.0.0.1:" + port);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("MIMEREL_API_URL", previousUrl);
+            listener.Close();
         }
     }
 }

@@ -56,6 +56,10 @@ namespace MimeRel.Tests
                 screen = app.Run("tap BtnClose", "scan QR_CODE esto no es un boleto");
                 Assert.Contains("Boleto inválido", screen);
                 Assert.Contains("scanning QR_CODE, PDF_417", app.Run("tap BtnClose"));
+
+                // Two frames of one code open one validator.
+                app.ScanTwice(ZXing.BarcodeFormat.QR_CODE, TicketSeat2);
+                Assert.Contains("VBScannerPage", app.Run("tap BtnClose"));
             }
         }
 
@@ -69,6 +73,20 @@ namespace MimeRel.Tests
                 Assert.Contains("Boleto inválido", screen);
                 Assert.Contains("El boleto A-999 no figura en la hoja de ruta del viaje 1520", screen);
                 Assert.DoesNotContain("ic_add_luggage_ab", screen);
+
+                // A reply without a result is shown as invalid, and leaves a queued code queued.
+                app.Run("tap BtnClose");
+                app.Server.Stop();
+                app.Run("scan QR_CODE " + TicketSeat2, "tap BtnClose");
+                using (new EmptyReplyServer())
+                {
+                    screen = app.Run("scan QR_CODE " + TicketSeat1);
+                    Assert.Contains("Boleto inválido", screen);
+
+                    screen = app.Run("tap BtnClose", "tab 3", "refresh ListViewQR");
+                    Assert.Contains("1. <icon_warning>", screen);
+                    Assert.DoesNotContain("(refreshing)", screen);
+                }
             }
         }
 
@@ -141,6 +159,10 @@ namespace MimeRel.Tests
                 screen = app.Run("back", "scan QR_CODE 1-2 https://www.example.com/viaje/1");
                 Assert.Single(PhoneHost.OpenedUris);
                 Assert.Contains("scanning QR_CODE, PDF_417", screen);
+
+                screen = app.Run("scan QR_CODE 3071-1520 www.cnrt.gob.ar/viaje/3071");
+                Assert.Contains("another app: http://www.cnrt.gob.ar/viaje/3071", screen);
+                screen = app.Run("back");
 
                 screen = app.Run("scan QR_CODE " + TicketSeat1);
                 Assert.Contains("Boleto válido", screen);
@@ -273,9 +295,12 @@ namespace MimeRel.Tests
                 app.Server.Stop();
                 app.Run("scan QR_CODE " + TicketSeat2, "tap BtnClose", "scan PDF_417 " + DniSeat4, "tap BtnClose",
                     "scan QR_CODE {\"NroBoleto\":\"A-999\",\"Nombre\":\"Nadie\",\"DNI\":\"1\"}", "tap BtnClose");
+                // The newest entry is a card whose stored scan is gone: it is dropped and the rest go on.
+                App.Database.SaveItem(new Data.Model.QrCode { DNI = "40111222", Nombre = "SIN", Apellido = "ESCANEO", FechaHoraEscaneo = DateTime.Now });
                 using (ServerBack())
                 {
                     screen = app.Run("tab 3", "refresh ListViewQR");
+                    Assert.DoesNotContain("SIN ESCANEO", screen);
                     Assert.Contains("1. <icon_error>  ", screen);
                     Assert.Contains("2. <icon_sucess>  ", screen);
                     Assert.Contains("3. <icon_sucess>  ", screen);

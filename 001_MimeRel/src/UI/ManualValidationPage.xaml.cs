@@ -42,7 +42,7 @@ namespace MimeRel.UI
                 // A missing match, or an empty field, throws inside the lookup and leaves the seat
                 // empty; the empty-field cases are reported below.
                 butaca = App.Database.GetHojaRuta()
-                    .FirstOrDefault(item => item.Boleto.ToUpper() == boleto.ToUpper() && item.Serie.ToUpper() == serie.ToUpper())
+                    .FirstOrDefault(item => item.Boleto.ToUpper() == boleto.ToUpper() && item.Serie.ToUpper() == serie.Replace("-", "").ToUpper())
                     .IdButacaNum.ToString();
             }
             catch

@@ -113,7 +113,9 @@ namespace MimeRel.UI
                 if (!item.WasProcessed) {
                     ValidateItem(item, processed => {
                         if (processed) {
-                            ValidateItemAtPos(pos + 1);
+                            // A dropped item is no longer in the list: the chain goes on from the
+                            // start, where every item before it is already processed.
+                            ValidateItemAtPos(codes.IndexOf(item) + 1);
                         }
                         else {
                             ListViewQR.IsRefreshing = false;
@@ -141,6 +143,12 @@ namespace MimeRel.UI
                     new TelrevioApi.ApiResultListener<QrCodeValidationTO>(delegate (QrCodeValidationTO result)
                     {
                         item.IsValidating = false;
+                        // A reply without a result is no answer: the code stays queued.
+                        if (result == null)
+                        {
+                            handler(false);
+                            return;
+                        }
                         item.WasProcessed = true;
                         item.IsValid = result.status;
                         item.InvalidReason = result.message;
@@ -168,6 +176,11 @@ namespace MimeRel.UI
                         new TelrevioApi.ApiResultListener<QrCodeValidationTO>(delegate (QrCodeValidationTO result)
                         {
                             item.IsValidating = false;
+                            if (result == null)
+                            {
+                                handler(false);
+                                return;
+                            }
                             item.WasProcessed = true;
                             item.IsValid = result.status;
                             item.InvalidReason = result.message;
@@ -185,11 +198,10 @@ namespace MimeRel.UI
                 else
                 {
                     // A DNI entry whose DNICode record is gone cannot be sent, so it is dropped
-                    // from storage and the list instead of being validated, and the handler is
-                    // never called. During pull-to-refresh this leaves IsRefreshing on and the
-                    // chain stops.
+                    // from storage and the list instead of being validated, and the chain goes on.
                     database.DeleteQrCode(item.ID);
                     codes.Remove(item);
+                    handler(true);
                 }
             }
         }

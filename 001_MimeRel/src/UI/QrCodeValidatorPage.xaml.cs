@@ -131,6 +131,12 @@ namespace MimeRel.UI
             {
                 ApiHelper.Instance.ValidateQR(qrCode, new ApiResultListener<QrCodeValidationTO>((result) =>
                 {
+                    // As for a DNI, a reply without a result shows the code as invalid.
+                    if (result == null)
+                    {
+                        ShowCodeInvalid();
+                        return;
+                    }
                     qrCode.WasProcessed = true;
                     qrCode.InvalidReason = result.message;
                     qrCode.IsValid = result.status;

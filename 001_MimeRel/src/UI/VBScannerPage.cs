@@ -181,9 +181,11 @@ namespace MimeRel.UI
             zxing.OnScanResult += (ZXing.Result result) =>
             Device.BeginInvokeOnMainThread(async () =>
             {
-                // Analysis stops at the first result so one code cannot push several modal pages.
-                // It restarts only through the branches that set it back to true, or when the
-                // scanner is rebuilt.
+                // Analysis stops at the first result so one code cannot push several modal pages; a
+                // result queued before the first one was handled is dropped. It restarts only
+                // through the branches that set it back to true, or when the scanner is rebuilt.
+                if (zxing == null || !zxing.IsAnalyzing)
+                    return;
                 zxing.IsAnalyzing = false;
 
                 if (result.BarcodeFormat == BarcodeFormat.QR_CODE)
@@ -198,7 +200,8 @@ namespace MimeRel.UI
                     {
                         if (m.Groups.Count >= 2)
                         {
-                            Uri webSite = new Uri(m.Groups[2].Value);
+                            // An address without a scheme is taken as http.
+                            Uri webSite = new UriBuilder(m.Groups[2].Value).Uri;
                             // Only that host or its subdomains are opened. A matching QR with any
                             // other host is ignored.
                             if (string.Equals(webSite.Host, "cnrt.gob.ar", StringComparison.OrdinalIgnoreCase)
