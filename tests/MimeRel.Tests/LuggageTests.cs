@@ -32,7 +32,7 @@ namespace MimeRel.Tests
                 Assert.Contains("did not take the QR_CODE code", screen);
                 Assert.Contains("scanning DATA_MATRIX", screen);
 
-                screen = app.Run("scan DATA_MATRIX M2320001");
+                screen = app.ScanTwice(ZXing.BarcodeFormat.DATA_MATRIX, "M2320001");
                 Assert.Contains("Equipaje agregado. ¿Desea agregar otro?", screen);
 
                 screen = app.Run("answer No");
@@ -175,11 +175,12 @@ namespace MimeRel.Tests
                 Assert.Contains("SearchLuggagePage", screen);
                 Assert.Contains("scanning CODE_128", screen);
 
-                screen = app.Run("scan CODE_128 E1520001");
+                screen = app.ScanTwice(ZXing.BarcodeFormat.CODE_128, "E1520001");
                 Assert.Contains("PassengerInfoPage", screen);
                 Assert.Contains("GARCIA, LAURA", screen);
                 Assert.Contains("A-100231", screen);
                 Assert.Contains("De mano: - / Bodega: E1520001", screen);
+                Assert.Contains("SearchLuggagePage", app.Run("back"));
             }
         }
 
@@ -200,7 +201,10 @@ namespace MimeRel.Tests
                 Assert.Contains("SearchLuggagePage", screen);
                 Assert.Contains("No se pudo conectar con el servidor", screen);
 
-                screen = app.Run("answer Aceptar", "tap ic_action_close");
+                // The typed tag is there again for another search.
+                screen = app.Run("answer Aceptar");
+                Assert.Contains("[entry FieldCode: E1520001]", screen);
+                screen = app.Run("tap ic_action_close");
                 Assert.Contains("RoadmapPage", screen);
             }
         }

@@ -208,8 +208,12 @@ namespace MimeRel.UI
                     // children may only be changed on the main thread, so the whole handler is
                     // marshalled back there.
                     Device.BeginInvokeOnMainThread(() => {//have to be invoked again, because at this level, the events aren't runned in main thread, and we need the main thread for camera and layout children changes
-                        // Stop analysing before anything else so further frames already in flight
-                        // cannot raise a second result and save the same tag twice.
+                        // A result queued before the first one was handled finds the scanner gone,
+                        // so the same tag is not saved twice.
+                        if (zxing == null)
+                            return;
+                        // Stop analysing before anything else so further frames cannot raise
+                        // another result.
                         zxing.IsAnalyzing = false;
                         DisableScanner();
                         SaveLuggage(result.Text);

@@ -145,8 +145,12 @@ namespace MimeRel.UI
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    // Analysis stops at once so that frames still in flight can't raise more
-                    // results before the scanner is removed.
+                    // A result queued before the first one was handled finds the scanner gone, so
+                    // no second search starts.
+                    if (zxing == null)
+                        return;
+                    // Analysis stops at once so that frames can't raise more results before the
+                    // scanner is removed.
                     zxing.IsAnalyzing = false;
                     
 
@@ -197,7 +201,7 @@ namespace MimeRel.UI
             DisableScanner();
 
             // Every input is hidden while the request is pending, so no second search can start.
-            // On error the inputs stay hidden and only the indicator goes away.
+            // On error the manual input comes back, so the driver can search again.
             LayManualInput.IsVisible = false;
             BtnManualInput.IsVisible = false;
             BtnCameraInput.IsVisible = false;
@@ -209,6 +213,7 @@ namespace MimeRel.UI
             }), new ApiHelper.ErrorListener(() =>
             {
                 ProgressIndicator.IsVisible = false;
+                ShowManualInput();
                 DisplayAlert(AppResources.AppName, AppResources.ErrorConexion, AppResources.Accept);
             }));
         }
