@@ -42,6 +42,10 @@ namespace MimeRel.Tests
                 Assert.Contains("[entry txtDNI \"DNI\": 30111222]", screen);
                 Assert.Contains("[entry txtPassword \"Contraseña\": ****]", screen);
                 Assert.Contains("[x] checkBox", screen);
+
+                // Signed in without being remembered, the password is not kept on the phone.
+                app.Run("toggle checkBox", "tap btnLogin");
+                Assert.Null(App.Database.GetUser().Password);
             }
         }
 

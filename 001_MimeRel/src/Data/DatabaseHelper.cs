@@ -418,9 +418,8 @@ namespace MimeRel.Data
             set
             {
                 string stringValue = null;
-                // Formatted with the current culture, but read back with the invariant culture;
-                // the two must produce the same text or ParseExact in the getter throws.
-                stringValue = value.ToString("yyyy-MM-dd HH:mm:ss");
+                // Written with the invariant culture the getter reads it back with.
+                stringValue = value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                 SaveSettingField(SettingField.Names.LastUse, stringValue);
             }
         }
@@ -621,8 +620,10 @@ namespace MimeRel.Data
         {
             lock (locker)
             {
-                // Only one user is kept.
+                // Only one user is kept, and his password only when he asked to be remembered.
                 database.DeleteAll<User>();
+                if (!user.Remember)
+                    user.Password = null;
                 return database.InsertOrReplace(user);
             }
         }
@@ -656,7 +657,7 @@ namespace MimeRel.Data
                 {
                     database.Insert(newRow);
                 }
-                // SQLite-net throws on Commit when no transaction has been started.
+                // SQLite-net does nothing on Commit when no transaction has been started.
                 database.Commit();
                 // SQLite-net sets the new Id on the object after an insert, so the Id is returned
                 // in both cases.

@@ -22,10 +22,9 @@ namespace MimeRel.UI
         }
 
         /// <summary>
-        /// Declared as an instance field, not static readonly, so each picker registers its own
-        /// property; it starts as an empty string and binds one way.
+        /// Starts as an empty string and binds one way.
         /// </summary>
-        public BindableProperty ImageProperty = BindableProperty.Create("Image", typeof(string),
+        public static readonly BindableProperty ImageProperty = BindableProperty.Create("Image", typeof(string),
                                     typeof(CustomPicker), string.Empty, BindingMode.OneWay);
 
     }

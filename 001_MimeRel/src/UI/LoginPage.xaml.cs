@@ -29,8 +29,7 @@ namespace MimeRel.UI
         void Handle_IngresarClicked(object sender, System.EventArgs e)
         {
             var travelNumber = FieldNroViaje.Text;
-            // Empty text still passes this check and is sent as a trip number.
-            if (travelNumber == null)
+            if (string.IsNullOrEmpty(travelNumber))
                 return;
 
             // The form stays hidden while a request runs, so it cannot be submitted twice; every

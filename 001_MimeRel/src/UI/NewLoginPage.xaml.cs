@@ -77,7 +77,7 @@ namespace MimeRel.UI
                                 App.Database.SaveUser(user);
 
                                 result.Item.DNI = user.DNI;
-                                result.Item.Nombre = user.Nombre;
+                                user.Nombre = result.Item.Nombre;
                                 App.TimeUserSupportLogged = result;
                                 var supportPage = new SupportUserPage();
                                 await Navigation.PushAsync(supportPage);

@@ -305,8 +305,8 @@ namespace MimeRel.UI
                                         App.Database.TravelNumber = travelNumber;
                                         // The trip's end time is laid out from its departure date.
                                         App.Database.TravelDate = viaje.FechaSale;
-                                        // The route sheet and catering are refreshed before the
-                                        // main page opens.
+                                        // The route sheet and catering requests are sent before
+                                        // the main page opens.
                                         await RefreshHojaRuta();
                                         await OpenMainPage();
                                     }

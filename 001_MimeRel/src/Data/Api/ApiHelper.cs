@@ -501,6 +501,7 @@ namespace MimeRel.Data.Api
             var client = new WebClient();
             client.DownloadDataCompleted += (s, e) =>
             {
+                client.Dispose();
                 // The file is written only when the download finished without an error and was not
                 // cancelled. Any other outcome calls errorListener and leaves disk untouched.
                 if (e.Error == null && !e.Cancelled)

@@ -9,7 +9,7 @@ namespace MimeRel.UI.Controls
         #region.- Proteberties
         public static readonly BindableProperty IsReadOnlyProperty = BindableProperty.Create(propertyName: "IsReadOnly",
                                                                                               returnType: typeof(bool),
-                                                                                              declaringType: typeof(ucNews),
+                                                                                              declaringType: typeof(ucNewsOld),
                                                                                               defaultValue: false,
                                                                                               defaultBindingMode: BindingMode.TwoWay);
         public bool IsReadOnly
