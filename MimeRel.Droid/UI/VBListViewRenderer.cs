@@ -1,5 +1,4 @@
 using Android.Content;
-using MimeRel.Utils.SFListView;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
