@@ -5,7 +5,6 @@ using System.Linq;
 using MimeRel.Data.Model;
 using PCLStorage;
 using SQLite;
-using Clase = MimeRel.Data.Model.CateringInfo;
 
 namespace MimeRel.Data
 {
@@ -174,20 +173,20 @@ namespace MimeRel.Data
             }
         }
 
-        public void SaveCatering(Clase[] items)
+        public void SaveCatering(CateringInfo[] items)
         {
             lock (locker)
             {
-                database.DeleteAll<Clase>();
+                database.DeleteAll<CateringInfo>();
                 database.InsertAll(items);
             }
         }
 
-        public List<Clase> GetCatering()
+        public List<CateringInfo> GetCatering()
         {
             lock (locker)
             {
-                return (from i in database.Table<Clase>().ToList() select i).OrderBy(arg => arg.Timestamp).ToList();
+                return (from i in database.Table<CateringInfo>().ToList() select i).OrderBy(arg => arg.Timestamp).ToList();
             }
         }
 
@@ -417,10 +416,8 @@ namespace MimeRel.Data
             }
             set
             {
-                string stringValue = null;
                 // Written with the invariant culture the getter reads it back with.
-                stringValue = value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-                SaveSettingField(SettingField.Names.LastUse, stringValue);
+                SaveSettingField(SettingField.Names.LastUse, value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
             }
         }
 

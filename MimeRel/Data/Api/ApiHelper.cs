@@ -259,13 +259,13 @@ namespace MimeRel.Data.Api
                 // The running total starts at zero and each step adds its boarders and subtracts
                 // those getting off, so TotalPassengers is the load after that step. For example,
                 // steps with 10 on and 0 off, then 4 on and 3 off, give totals 10 and then 11.
-                var passagesCount = 0;
+                var passengerCount = 0;
                 var order = 0;
                 foreach (TravelStep step in travel)
                 {
-                    passagesCount += step.BoardingPassengers;
-                    passagesCount -= step.DescendPassengers;
-                    step.TotalPassengers = passagesCount;
+                    passengerCount += step.BoardingPassengers;
+                    passengerCount -= step.DescendPassengers;
+                    step.TotalPassengers = passengerCount;
                     // Every step is stamped with the travel number that was requested, not one
                     // read from the response body.
                     step.TravelNumber = travelNumber;
@@ -432,14 +432,14 @@ namespace MimeRel.Data.Api
 
             api.Execute(request, result =>
             {
-                SaveLuggageResultTO code = JsonConvert.DeserializeObject<SaveLuggageResultTO>(result, new JsonSerializerSettings
+                SaveLuggageResultTO saveResult = JsonConvert.DeserializeObject<SaveLuggageResultTO>(result, new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore
                 });
 
                 // Only an estado of exactly "rechazado" counts as a refusal. A missing estado, or
                 // any other value, is reported as saved.
-                resultListener.Invoke(code.estado == null || code.estado != "rechazado");
+                resultListener.Invoke(saveResult.estado == null || saveResult.estado != "rechazado");
             }, (connected, response) =>
             {
                 // A 400 means the server turned the luggage down, so the caller gets false rather

@@ -532,25 +532,25 @@ namespace MimeRel.Data.Model
         /// </summary>
         public void SetLuggage(Luggage[] luggage)
         {
-            var luggageReadable = "";
-            var luggageReadable2 = "";
+            var handLuggage = "";
+            var holdLuggage = "";
             foreach (var item in luggage)
             {
                 // Only type "1" counts as hand luggage; every other type, null included, goes to
                 // the hold line.
                 if (item.tipoEquipaje == "1")
                 {
-                    luggageReadable += ((luggageReadable.Length > 0 ? ", " : "") + item.equipaje);
+                    handLuggage += ((handLuggage.Length > 0 ? ", " : "") + item.equipaje);
                 }
                 else
                 {
-                    luggageReadable2 += ((luggageReadable2.Length > 0 ? ", " : "") + item.equipaje);
+                    holdLuggage += ((holdLuggage.Length > 0 ? ", " : "") + item.equipaje);
                 }
             }
 
             // Example: hand items "Mochila" and "Bolso" with no hold items give "<DeMano>:
             // Mochila, Bolso\n<Bodega>: -".
-            this.InfoEquipaje = AppResources.DeMano + ": " + (luggageReadable.Length > 0 ? luggageReadable : "-") + "\n" + AppResources.Bodega + ": " + (luggageReadable2.Length > 0 ? luggageReadable2 : "-");
+            this.InfoEquipaje = AppResources.DeMano + ": " + (handLuggage.Length > 0 ? handLuggage : "-") + "\n" + AppResources.Bodega + ": " + (holdLuggage.Length > 0 ? holdLuggage : "-");
         }
     }
 }
