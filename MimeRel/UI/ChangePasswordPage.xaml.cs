@@ -7,7 +7,7 @@ namespace MimeRel.UI
     {
         App app;
 
-        public ChangePasswordPage(string message = null)
+        public ChangePasswordPage(string dni = null)
         {
             Title = Localization.AppResources.TxtChangePassword;
 
@@ -15,20 +15,20 @@ namespace MimeRel.UI
 
             // The constructor argument is the driver's ID; it is shown here and later sent as the
             // DNI and passed back to the login page.
-            lblDNI.Text = message;
+            lblDNI.Text = dni;
 
             app = (App)Application.Current;
         }
 
         /// <summary>
-        /// flag true means idle: the mask and spinner are hidden and the button is enabled; false
+        /// idle true hides the mask and spinner and enables the button; false
         /// blocks input while the request runs.
         /// </summary>
-        private void SetState(bool flag)
+        private void SetState(bool idle)
         {
-            progressMask.IsVisible = !flag;
-            progress.IsVisible = !flag;
-            BtnConfirm.IsEnabled = flag;
+            progressMask.IsVisible = !idle;
+            progress.IsVisible = !idle;
+            BtnConfirm.IsEnabled = idle;
         }
 
         async void BtnConfirm_Clicked(object sender, EventArgs e)

@@ -218,10 +218,10 @@ namespace MimeRel.UI
         /// True clears the busy mask; false shows it. Operators always see the send button, but it
         /// stays disabled.
         /// </summary>
-        void SetState(bool flag)
+        void SetState(bool idle)
         {
-            progressMask.IsVisible = !flag;
-            progress.IsVisible = !flag;
+            progressMask.IsVisible = !idle;
+            progress.IsVisible = !idle;
 
             if (App.IsOperator())
             {
@@ -230,7 +230,7 @@ namespace MimeRel.UI
             }
             else
             {
-                btnSend.IsEnabled = flag;
+                btnSend.IsEnabled = idle;
             }
         }
 

@@ -10,24 +10,24 @@ namespace MimeRel.UI
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ForgotPasswordPage : ContentPage
     {
-        public ForgotPasswordPage(string message = null)
+        public ForgotPasswordPage(string dni = null)
         {
             Title = Localization.AppResources.CambioPassword;
             InitializeComponent();
             lblSendMail.IsVisible = false;
-            // The optional message pre-fills the ID field; null leaves it empty.
-            txtDNI.Text = message;
+            // The optional dni pre-fills the ID field; null leaves it empty.
+            txtDNI.Text = dni;
         }
 
         /// <summary>
-        /// flag true means idle: hides the mask and spinner and enables the button; false shows the
+        /// idle true hides the mask and spinner and enables the button; false shows the
         /// overlay and disables the button so a second request can't start while one runs.
         /// </summary>
-        void SetState(bool flag)
+        void SetState(bool idle)
         {
-            progressMask.IsVisible = !flag;
-            progress.IsVisible = !flag;
-            BtnReset.IsEnabled = flag;
+            progressMask.IsVisible = !idle;
+            progress.IsVisible = !idle;
+            BtnReset.IsEnabled = idle;
         }
 
         async void BtnReset_Clicked(object sender, EventArgs e)

@@ -11,15 +11,15 @@ namespace MimeRel.UI
     {
         App app;
 
-        public NewLoginPage(string message = null)
+        public NewLoginPage(string dni = null)
         {
             InitializeComponent();
 
             app = (App)Application.Current;
 
-            txtDNI.Text = message;
+            txtDNI.Text = dni;
 
-            if (String.IsNullOrWhiteSpace(message))
+            if (String.IsNullOrWhiteSpace(dni))
             {
                 var user = App.Database.GetUser();
                 if (user != null && user.Remember)
@@ -108,11 +108,11 @@ namespace MimeRel.UI
             await Navigation.PushAsync(new ForgotPasswordPage(txtDNI.Text));
         }
 
-        void SetState(bool flag)
+        void SetState(bool idle)
         {
-            progressMask.IsVisible = !flag;
-            progress.IsVisible = !flag;
-            btnLogin.IsEnabled = flag;
+            progressMask.IsVisible = !idle;
+            progress.IsVisible = !idle;
+            btnLogin.IsEnabled = idle;
         }
     }
 }

@@ -464,19 +464,19 @@ namespace MimeRel.UI
             Application.Current.MainPage = app.GetNavigationPage(new NewLoginPage());
         }
 
-        private void SetState(bool flag)
+        private void SetState(bool idle)
         {
             // While the notification panel is open, the mask stays on so the screen remains dimmed
             // until Accept hides both the mask and the panel.
             if (!Notificaciones.IsVisible)
             {
-                progressMask.IsVisible = !flag;
+                progressMask.IsVisible = !idle;
             }
 
-            progress.IsVisible = !flag;
-            btnTravel.IsEnabled = flag;
-            btnCheckList.IsEnabled = flag;
-            btnNews.IsEnabled = flag;
+            progress.IsVisible = !idle;
+            btnTravel.IsEnabled = idle;
+            btnCheckList.IsEnabled = idle;
+            btnNews.IsEnabled = idle;
         }
     }
 }

@@ -56,13 +56,13 @@ namespace MimeRel.UI
         }
 
         /// <summary>
-        /// flag true means idle: the overlay is hidden and reload is enabled.
+        /// idle true hides the overlay and enables reload.
         /// </summary>
-        private void SetState(bool flag)
+        private void SetState(bool idle)
         {
-            progressMask.IsVisible = !flag;
-            progress.IsVisible = !flag;
-            btnReload.IsEnabled = (flag);
+            progressMask.IsVisible = !idle;
+            progress.IsVisible = !idle;
+            btnReload.IsEnabled = (idle);
         }
 
         private async void btnReload_Clicked(object sender, EventArgs e)

@@ -138,13 +138,13 @@ namespace MimeRel.UI {
         /// whether the trip has ended, not the busy flag, so they stay enabled while a request is
         /// running. Operators are always read-only.
         /// </summary>
-        private void SetState(bool flag) {
-            this.progressMask.IsVisible = (flag == false);
-            this.progress.IsVisible = (flag == false);
+        private void SetState(bool idle) {
+            this.progressMask.IsVisible = (idle == false);
+            this.progress.IsVisible = (idle == false);
             this.btnSend.IsEnabled = this.FinishedTravel();
             this.btnSendNoNews.IsEnabled = this.FinishedTravel();
-            this.btnOpenOld.IsEnabled = flag;
-            this.btnOpenAdd.IsEnabled = flag;
+            this.btnOpenOld.IsEnabled = idle;
+            this.btnOpenAdd.IsEnabled = idle;
             if (MimeRel.App.IsOperator()) {
                 this.newsList.IsReadOnly = true;
                 this.btnSend.IsEnabled = false;
@@ -267,9 +267,9 @@ namespace MimeRel.UI {
         /// <summary>
         /// The mask is reused to dim the page behind the add dialog.
         /// </summary>
-        private void ShowAddNewRow(bool flag) {
-            this.progressMask.IsVisible = flag;
-            this.AddNew.IsVisible = flag;
+        private void ShowAddNewRow(bool show) {
+            this.progressMask.IsVisible = show;
+            this.AddNew.IsVisible = show;
         }
         
         private async void btnSend_Clicked(object sender, global::System.EventArgs e) {
@@ -340,12 +340,12 @@ namespace MimeRel.UI {
         /// incidents" button. false shows the list and the send button. The "sent" label is always
         /// hidden here.
         /// </summary>
-        private void SetNoNews(bool? flag = null) {
-            if (flag.HasValue) {
-                this.lblNoNews.IsVisible = flag.Value;
-                this.btnSendNoNews.IsVisible = flag.Value;
-                this.newsList.IsVisible = (flag.Value == false);
-                this.btnSend.IsVisible = (flag.Value == false);
+        private void SetNoNews(bool? noNews = null) {
+            if (noNews.HasValue) {
+                this.lblNoNews.IsVisible = noNews.Value;
+                this.btnSendNoNews.IsVisible = noNews.Value;
+                this.newsList.IsVisible = (noNews.Value == false);
+                this.btnSend.IsVisible = (noNews.Value == false);
                 this.btnOpenAdd.IsVisible = true;
             }
             else {

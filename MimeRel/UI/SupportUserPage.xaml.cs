@@ -79,11 +79,11 @@ namespace MimeRel.UI
         /// Passing false shows the mask and spinner and disables the button, so a second lookup
         /// can't start while one is running.
         /// </summary>
-        private void SetState(bool flag)
+        private void SetState(bool idle)
         {
-            progressMask.IsVisible = !flag;
-            progress.IsVisible = !flag;
-            btnUser.IsEnabled = flag;
+            progressMask.IsVisible = !idle;
+            progress.IsVisible = !idle;
+            btnUser.IsEnabled = idle;
         }
     }
 }

@@ -53,7 +53,7 @@ namespace MimeRel.UI
                         // finishes.
                         Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
-                            bool flag = false;
+                            bool notificaciones = false;
                             foreach (var item in result)
                             {
                                 // A missing or "0" Notificado flags an unconfirmed assignment; the
@@ -61,7 +61,7 @@ namespace MimeRel.UI
                                 // any such trip raises the acknowledgement panel.
                                 if (item != null && (item.Notificado == null || item.Notificado.Trim().Equals("0")))
                                 {
-                                    flag = true;
+                                    notificaciones = true;
                                 }
 
                                 // Blank hour settings are written back as "0" on the shared login
@@ -95,7 +95,7 @@ namespace MimeRel.UI
 
                             if (viajes.Count > 0)
                             {
-                                if (flag)
+                                if (notificaciones)
                                 {
                                     progressMask.IsVisible = true;
                                     Logo.IsVisible = true;
@@ -135,21 +135,21 @@ namespace MimeRel.UI
         /// <summary>
         /// Ocultado/Desenmascaramiento de la pantalla para la realización de acciones
         /// </summary>
-        private void SetState(bool flag)
+        private void SetState(bool idle)
         {
             // The mask is chosen by whether the acknowledgement panel is up, so calls must come
             // after Notificaciones is set or the wrong overlay toggles.
             if (!Notificaciones.IsVisible)
             {
-                progressMask.IsVisible = !flag;
-                Logo.IsVisible = !flag;
-                DarkLogo.IsVisible = flag;
+                progressMask.IsVisible = !idle;
+                Logo.IsVisible = !idle;
+                DarkLogo.IsVisible = idle;
             }
             else
             {
-                progress.IsVisible = !flag;
-                Logo.IsVisible = !flag;
-                DarkLogo.IsVisible = flag;
+                progress.IsVisible = !idle;
+                Logo.IsVisible = !idle;
+                DarkLogo.IsVisible = idle;
             }
         }
 
