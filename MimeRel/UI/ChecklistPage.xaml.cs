@@ -70,9 +70,7 @@ namespace MimeRel.UI
             
             if (viaje != null && pickCoches.SelectedItem != null)
             {
-                object cocheSelected = pickCoches.SelectedItem;
-
-                if (cocheSelected is BusTravel coche)
+                if (pickCoches.SelectedItem is BusTravel coche)
                 {
                     await ApiHelper.Instance.GetCheklist(
                         async (List<CheckListPoint> r) =>
@@ -180,9 +178,7 @@ namespace MimeRel.UI
 
             if (okAccept && viaje != null && pickCoches.SelectedItem != null)
             {
-                object cocheSelected = pickCoches.SelectedItem;
-
-                if (cocheSelected is BusTravel coche)
+                if (pickCoches.SelectedItem is BusTravel coche)
                 {
                     point.IdViaje = viaje.IdViaje;
                     point.IdCoche = coche.IdCoche;

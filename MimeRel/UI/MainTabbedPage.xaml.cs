@@ -93,17 +93,15 @@ namespace MimeRel.UI
 
         void PopulateTabs()
         {
-            var app = (App)Application.Current;
-
             var travelListPage = new TravelListPage() { Title = AppResources.TabViajes };
             travelListPage.Title = AppResources.TabViajes;
             travelListPage.IconImageSource = "icon_bus";
             Children.Add(travelListPage);
 
-            var ScannerPage = new VBScannerPage() { Title = AppResources.TabEscanear };
-            ScannerPage.Title = AppResources.TabEscanear;
-            ScannerPage.IconImageSource = "icon_qr";
-            Children.Add(ScannerPage);
+            var scannerPage = new VBScannerPage() { Title = AppResources.TabEscanear };
+            scannerPage.Title = AppResources.TabEscanear;
+            scannerPage.IconImageSource = "icon_qr";
+            Children.Add(scannerPage);
 
             var pendingListPage = new PendingQRListPage() { Title = AppResources.TabValidaciones };
             pendingListPage.Title = AppResources.TabValidaciones;

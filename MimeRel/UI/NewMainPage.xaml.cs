@@ -20,17 +20,17 @@ namespace MimeRel.UI
         private TimeItem<User> timeUser;
         private List<Travel> viajes;
         
-        ObservableCollection<ToolbarItem> pt;
+        ObservableCollection<ToolbarItem> leftToolbarItems;
         /// <summary>
         /// This bindable collection holds the items that go on the left of the toolbar.
         /// </summary>
         public ObservableCollection<ToolbarItem> LeftToolbarItems {
-            get => pt;
+            get => leftToolbarItems;
             set
             {
                 // Assigning the same collection again raises no change notification.
                 if (Equals(LeftToolbarItems, value)) return;
-                pt = value;
+                leftToolbarItems = value;
                 OnPropertyChanged(nameof(LeftToolbarItems));
             }
         }
@@ -92,8 +92,8 @@ namespace MimeRel.UI
                     }
                     else
                     {
-                        Travel pv = pickViaje.SelectedItem as Travel;
-                        if(pv != null && pv.FechaSale > i.FechaSale)
+                        Travel selectedTravel = pickViaje.SelectedItem as Travel;
+                        if(selectedTravel != null && selectedTravel.FechaSale > i.FechaSale)
                         {
                             pickViaje.SelectedItem = i;
                         }
@@ -218,8 +218,7 @@ namespace MimeRel.UI
             // they do nothing.
             if (pickViaje.SelectedItem != null)
             {
-                object selectedItem = pickViaje.SelectedItem;
-                Travel viaje = selectedItem as Travel;
+                Travel viaje = pickViaje.SelectedItem as Travel;
                 if (viaje != null)
                 {
                     SetState(false);
@@ -251,8 +250,7 @@ namespace MimeRel.UI
             app.SetLastUse(DateTime.Now);
             if (pickViaje.SelectedItem != null)
             {
-                object selectedItem = pickViaje.SelectedItem;
-                Travel viaje = selectedItem as Travel;
+                Travel viaje = pickViaje.SelectedItem as Travel;
                 if (viaje != null)
                 {
                     string travelNumber = viaje.Viaje;
@@ -329,8 +327,7 @@ namespace MimeRel.UI
             app.SetLastUse(DateTime.Now);
             if (pickViaje.SelectedItem != null)
             {
-                object selectedItem = pickViaje.SelectedItem;
-                Travel viaje = selectedItem as Travel;
+                Travel viaje = pickViaje.SelectedItem as Travel;
                 if (viaje != null)
                 {
                     SetState(false);
@@ -425,9 +422,9 @@ namespace MimeRel.UI
             // This requires App.TimeUserLogged and its Item to be non-null. It runs from the
             // constructor before timeUser is assigned.
             ToolbarItem userName = new ToolbarItem { Text = App.TimeUserLogged.Item.Nombre };
-            ToolbarItem menuGuardar = new ToolbarItem { IconImageSource = "icon_exit" };
+            ToolbarItem logoutButton = new ToolbarItem { IconImageSource = "icon_exit" };
       
-            menuGuardar.Command = new Command(ConfirmLogout, () =>
+            logoutButton.Command = new Command(ConfirmLogout, () =>
             {
                 return true;
             });
@@ -437,12 +434,12 @@ namespace MimeRel.UI
             if(Device.RuntimePlatform != Device.iOS)
             {
                 ToolbarItems.Add(userName);
-                ToolbarItems.Add(menuGuardar);
+                ToolbarItems.Add(logoutButton);
             }
             else
             {
                 LeftToolbarItems.Add(userName);
-                LeftToolbarItems.Add(menuGuardar);
+                LeftToolbarItems.Add(logoutButton);
             }
 
 

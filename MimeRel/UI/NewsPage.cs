@@ -105,12 +105,12 @@ namespace MimeRel.UI {
         /// </summary>
         private void ReadNews() {
             if ((this.pickCoches.SelectedItem != null)) {
-                global::MimeRel.Data.Model.BusTravel travel = (this.pickCoches.SelectedItem as global::MimeRel.Data.Model.BusTravel);
-                if (((travel != null) 
+                global::MimeRel.Data.Model.BusTravel coche = (this.pickCoches.SelectedItem as global::MimeRel.Data.Model.BusTravel);
+                if (((coche != null) 
                             && (this.viaje != null))) {
                     // Dashes are stripped from the plate so lookups match the key used on save;
                     // for example "AB-123-CD" becomes "AB123CD".
-                    global::MimeRel.Data.Model.NewsSended newsSended = global::MimeRel.App.Database.GetNewsSended(global::MimeRel.App.TimeUserLogged.Item.Legajo, this.viaje.IdViaje, travel.Dominio.Replace("-", string.Empty));
+                    global::MimeRel.Data.Model.NewsSended newsSended = global::MimeRel.App.Database.GetNewsSended(global::MimeRel.App.TimeUserLogged.Item.Legajo, this.viaje.IdViaje, coche.Dominio.Replace("-", string.Empty));
                     // A sent record only counts when user, plate and trip are all filled in.
                     if (((newsSended != null) 
                                 && ((string.IsNullOrEmpty(newsSended.Usuario) == false) 
@@ -119,7 +119,7 @@ namespace MimeRel.UI {
                         this.SetNewsSended();
                     }
                     else {
-                        System.Collections.Generic.List<global::MimeRel.Data.Model.NewRow> newRows = global::MimeRel.App.Database.GetNewRows(global::MimeRel.App.TimeUserLogged.Item.Legajo, this.viaje.IdViaje, travel.Dominio.Replace("-", string.Empty));
+                        System.Collections.Generic.List<global::MimeRel.Data.Model.NewRow> newRows = global::MimeRel.App.Database.GetNewRows(global::MimeRel.App.TimeUserLogged.Item.Legajo, this.viaje.IdViaje, coche.Dominio.Replace("-", string.Empty));
                         if (((newRows != null) 
                                     && (newRows.Count > 0))) {
                             this.SetNoNews(false);
@@ -166,8 +166,8 @@ namespace MimeRel.UI {
         private async void btnSendNoNews_Clicked(object sender, global::System.EventArgs e) {
             this.SetState(false);
             if ((this.pickCoches.SelectedItem != null)) {
-                global::MimeRel.Data.Model.BusTravel travel = (this.pickCoches.SelectedItem as global::MimeRel.Data.Model.BusTravel);
-                if (((travel != null) 
+                global::MimeRel.Data.Model.BusTravel coche = (this.pickCoches.SelectedItem as global::MimeRel.Data.Model.BusTravel);
+                if (((coche != null) 
                             && (this.viaje != null))) {
                     global::MimeRel.Data.Model.NewSector newSector = global::MimeRel.Data.Model.NewSector.Sectores["SINN"];
                     global::MimeRel.Data.Model.News news = new global::MimeRel.Data.Model.News {
@@ -177,7 +177,7 @@ namespace MimeRel.UI {
                         Hora = System.DateTime.Now.TimeOfDay.ToString(),
                         Usuario = global::MimeRel.App.TimeUserLogged.Item.Legajo,
                         Viaje = this.viaje.IdViaje,
-                        Dominio = travel.Dominio.Replace("-", string.Empty),
+                        Dominio = coche.Dominio.Replace("-", string.Empty),
                         Row = new System.Collections.Generic.List<global::MimeRel.Data.Model.NewRow> {
                             new global::MimeRel.Data.Model.NewRow {
                                 Sector = newSector.Sector,
@@ -191,7 +191,7 @@ namespace MimeRel.UI {
                                     global::MimeRel.App.Database.SaveNewsSended(new global::MimeRel.Data.Model.NewsSended {
                                         Usuario = global::MimeRel.App.TimeUserLogged.Item.Legajo,
                                         Viaje = this.viaje.IdViaje,
-                                        Dominio = travel.Dominio.Replace("-", string.Empty)});
+                                        Dominio = coche.Dominio.Replace("-", string.Empty)});
                                 }
                             }
                             await this.DisplayAlert(MimeRel.Localization.AppResources.AppName, r.Descripcion, MimeRel.Localization.AppResources.Accept);
@@ -238,13 +238,13 @@ namespace MimeRel.UI {
                 global::MimeRel.Data.Model.NewSector newSector = (this.pickSectores.SelectedItem as global::MimeRel.Data.Model.NewSector);
                 if (((newSector != null) 
                             && (this.pickCoches.SelectedItem != null))) {
-                    global::MimeRel.Data.Model.BusTravel travel = (this.pickCoches.SelectedItem as global::MimeRel.Data.Model.BusTravel);
-                    if (((travel != null) 
+                    global::MimeRel.Data.Model.BusTravel coche = (this.pickCoches.SelectedItem as global::MimeRel.Data.Model.BusTravel);
+                    if (((coche != null) 
                                 && (this.viaje != null))) {
                         global::MimeRel.Data.Model.NewRow newRow = new global::MimeRel.Data.Model.NewRow {
                             Fecha = System.DateTime.Now.Date.ToString(),
                             Hora = System.DateTime.Now.TimeOfDay.ToString(),
-                            Dominio = travel.Dominio.Replace("-", string.Empty),
+                            Dominio = coche.Dominio.Replace("-", string.Empty),
                             Viaje = this.viaje.IdViaje,
                             Sector = newSector.Sector,
                             Usuario = global::MimeRel.App.TimeUserLogged.Item.Legajo,
@@ -280,13 +280,13 @@ namespace MimeRel.UI {
             if ((((rows != null) 
                         && (rows.Count > 0)) 
                         && (this.pickCoches.SelectedItem != null))) {
-                global::MimeRel.Data.Model.BusTravel travel = (this.pickCoches.SelectedItem as global::MimeRel.Data.Model.BusTravel);
-                if (((travel != null) 
+                global::MimeRel.Data.Model.BusTravel coche = (this.pickCoches.SelectedItem as global::MimeRel.Data.Model.BusTravel);
+                if (((coche != null) 
                             && (this.viaje != null))) {
                     global::MimeRel.Data.Model.News news = new global::MimeRel.Data.Model.News {
                         Fecha = System.DateTime.Now.Date.ToString("dd/MM/yyyy"),
                         Hora = System.DateTime.Now.TimeOfDay.ToString(),
-                        Dominio = travel.Dominio.Replace("-", string.Empty),
+                        Dominio = coche.Dominio.Replace("-", string.Empty),
                         Usuario = global::MimeRel.App.TimeUserLogged.Item.Legajo,
                         Viaje = this.viaje.IdViaje,
                         Row = rows};
@@ -297,11 +297,11 @@ namespace MimeRel.UI {
                                 // deleted before the sent marker is saved, so ReadNews then shows
                                 // the "sent" state.
                                 if (r.Status.Equals("0")) {
-                                    global::MimeRel.App.Database.DeleteNews(global::MimeRel.App.TimeUserLogged.Item.Legajo, this.viaje.IdViaje, travel.Dominio.Replace("-", string.Empty));
+                                    global::MimeRel.App.Database.DeleteNews(global::MimeRel.App.TimeUserLogged.Item.Legajo, this.viaje.IdViaje, coche.Dominio.Replace("-", string.Empty));
                                     global::MimeRel.App.Database.SaveNewsSended(new global::MimeRel.Data.Model.NewsSended() {
                                         Usuario = global::MimeRel.App.TimeUserLogged.Item.Legajo,
                                         Viaje = this.viaje.IdViaje,
-                                        Dominio = travel.Dominio.Replace("-", string.Empty)});
+                                        Dominio = coche.Dominio.Replace("-", string.Empty)});
                                 }
                             }
                             // Unlike the other alerts, this one has no title.
@@ -324,11 +324,11 @@ namespace MimeRel.UI {
         
         private async void btnOpenOld_Clicked(object sender, global::System.EventArgs e) {
             if ((this.pickCoches.SelectedItem != null)) {
-                global::MimeRel.Data.Model.BusTravel travel = (this.pickCoches.SelectedItem as global::MimeRel.Data.Model.BusTravel);
-                if ((travel != null)) {
+                global::MimeRel.Data.Model.BusTravel coche = (this.pickCoches.SelectedItem as global::MimeRel.Data.Model.BusTravel);
+                if ((coche != null)) {
                     // SetPage is called after PushAsync has completed, so the page is already on
                     // the navigation stack when it loads.
-                    global::MimeRel.UI.NewsOldPage newsOldPage = new global::MimeRel.UI.NewsOldPage(travel);
+                    global::MimeRel.UI.NewsOldPage newsOldPage = new global::MimeRel.UI.NewsOldPage(coche);
                     await this.Navigation.PushAsync(newsOldPage);
                     newsOldPage.SetPage();
                 }

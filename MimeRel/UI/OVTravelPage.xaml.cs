@@ -13,12 +13,12 @@ namespace MimeRel.UI
 {
     public partial class OVTravelPage : ContentPage
     {
-        ObservableCollection<ToolbarItem> xz;
+        ObservableCollection<ToolbarItem> leftToolbarItems;
         public ObservableCollection<ToolbarItem> LeftToolbarItems
         {
             get
             {
-                return xz;
+                return leftToolbarItems;
             }
             set
             {
@@ -26,7 +26,7 @@ namespace MimeRel.UI
                 if (object.Equals(LeftToolbarItems, value))
                     return;
 
-                xz = value;
+                leftToolbarItems = value;
                 OnPropertyChanged("LeftToolbarItems");
             }
         }
@@ -125,7 +125,7 @@ namespace MimeRel.UI
             btn.Command = new Command(ConfirmLogout, () => true);
             // On iOS the exit button goes into LeftToolbarItems; other platforms use the standard
             // ToolbarItems.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
                 LeftToolbarItems.Add(btn);
             else
                 ToolbarItems.Add(btn);
