@@ -190,17 +190,17 @@ namespace MimeRel.UI
         void LoadScanner()
         {
             try{
-                MobileBarcodeScanningOptions scand = new MobileBarcodeScanningOptions ();
-                scand.AutoRotate = false;
+                MobileBarcodeScanningOptions options = new MobileBarcodeScanningOptions ();
+                options.AutoRotate = false;
                 // Only Data Matrix codes are looked for, so tags in any other barcode format are
                 // never reported.
-                scand.PossibleFormats.Add(BarcodeFormat.DATA_MATRIX);
+                options.PossibleFormats.Add(BarcodeFormat.DATA_MATRIX);
 
                 zxing = new ZXingScannerView {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     AutomationId = "zxingScannerView",
-                    Options = scand
+                    Options = options
                 };
 
                 zxing.OnScanResult += (result) => {
@@ -341,10 +341,10 @@ namespace MimeRel.UI
 
         protected void Handle_AddManualLuggageClicked(object sender, EventArgs e)
         {
-            var c = FieldCode.Text;
+            var code = FieldCode.Text;
             // An empty field is ignored; the Entry itself limits codes to 80 characters.
-            if (!string.IsNullOrEmpty(c))
-                SaveLuggage(c);
+            if (!string.IsNullOrEmpty(code))
+                SaveLuggage(code);
         }
     }
 }

@@ -41,8 +41,8 @@ namespace MimeRel.UI
             if (ListSteps.SelectedItem == null)
                 return;
 
-            OVTravelStep track = (OVTravelStep)ListSteps.SelectedItem;
-            ShowMap(track);
+            OVTravelStep step = (OVTravelStep)ListSteps.SelectedItem;
+            ShowMap(step);
             // Clearing the selection lets the same stop be tapped again; the resulting
             // ItemSelected call with null is ignored by the check above.
             ListSteps.SelectedItem = null;

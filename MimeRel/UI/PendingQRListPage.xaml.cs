@@ -218,8 +218,8 @@ namespace MimeRel.UI
                 DNICode dni = App.Database.GetDNICode(item.DNI);
                 if (dni != null)
                 {
-                    NavigationPage navigationPage2 = ((App)Application.Current).GetNavigationPage(new QrCodeValidatorPage(dni, item));
-                    await base.Navigation.PushModalAsync(navigationPage2);
+                    NavigationPage navigationPage = ((App)Application.Current).GetNavigationPage(new QrCodeValidatorPage(dni, item));
+                    await base.Navigation.PushModalAsync(navigationPage);
                     // The DNICode is deleted once the modal push has completed; the QrCode itself
                     // is removed below for both kinds of entry, so a viewed code never reappears
                     // in the pending list.

@@ -249,12 +249,12 @@ namespace MimeRel.UI
         {
             // Runs the markup extension outside XAML, so no service provider is passed; the
             // extension must not need one to resolve the key.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private static ImageSource ImageResource(string file)
         {
-            return (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = file }).ProvideValue(null);
+            return new ImageResourceExtension { Source = file }.ProvideValue(null);
         }
 
         private static Color ResourceColor(string key)

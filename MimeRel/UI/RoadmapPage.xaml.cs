@@ -145,10 +145,10 @@ namespace MimeRel.UI
             // Indicamos que estamos realizando una accion en el programa
             App.Database.LastUse = DateTime.Now;
 
-            var luggageScannerPage = new SearchLuggagePage();
-            var navScanner = ((App)Xamarin.Forms.Application.Current).GetNavigationPage(luggageScannerPage);
+            var searchLuggagePage = new SearchLuggagePage();
+            var navigationPage = ((App)Xamarin.Forms.Application.Current).GetNavigationPage(searchLuggagePage);
 
-            Navigation.PushModalAsync(navScanner);
+            Navigation.PushModalAsync(navigationPage);
         }
 
 
@@ -286,7 +286,7 @@ namespace MimeRel.UI
 
             var luggageButton = new ImageButton
             {
-                Source = (ImageSource)((IMarkupExtension)new MimeRel.Resources.ImageResourceExtension { Source = "icon_luggage.png" }).ProvideValue(null),
+                Source = new MimeRel.Resources.ImageResourceExtension { Source = "icon_luggage.png" }.ProvideValue(null),
                 WidthRequest = 45,
                 HeightRequest = 45
             };
@@ -427,7 +427,7 @@ namespace MimeRel.UI
         {
             // The extension is evaluated by hand with no service provider, so it yields a plain
             // string fixed at call time.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         #endregion

@@ -100,12 +100,12 @@ namespace MimeRel.UI
                     }
 
                     // Request permission
-                    var tempStatus = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Camera);
+                    var results = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Camera);
                     // If the result has no camera entry, status keeps the value from the initial
                     // check.
-                    if (tempStatus.ContainsKey(Permission.Camera))
+                    if (results.ContainsKey(Permission.Camera))
                     {
-                        status = tempStatus[Permission.Camera];
+                        status = results[Permission.Camera];
                     }
 
                     if (status != PermissionStatus.Granted) // User said no, let's let them go

@@ -97,7 +97,7 @@ namespace MimeRel.UI
             {
                 NavigationPage manualPage = ((App)App.Current).GetNavigationPage(new ManualValidationPage());
                 // As with the validator, the scanner removed while the modal was shown is rebuilt on close.
-                manualPage.Disappearing += delegate (object sender2, EventArgs e2)
+                manualPage.Disappearing += delegate (object sender, EventArgs e)
                 {
                     ValidateAndLoadScanner();
                 };
@@ -235,7 +235,7 @@ namespace MimeRel.UI
                         NavigationPage qrValidatorPage = ((App)App.Current).GetNavigationPage(new QrCodeValidatorPage(qrCode));
                         // Closing the validator rebuilds the scanner only if the view is null,
                         // which happens when Active(false) removed it while the modal was shown.
-                        qrValidatorPage.Disappearing += delegate (object sender2, EventArgs e2)
+                        qrValidatorPage.Disappearing += delegate (object sender, EventArgs e)
                         {
                             ValidateAndLoadScanner();
                         };
@@ -247,13 +247,12 @@ namespace MimeRel.UI
                     DNICode dniCode;
                     try
                     {
-                        var AuxResult = result.Text;
-                        var resultSplit = AuxResult.Split('@');
+                        var resultSplit = result.Text.Split('@');
                         // Two barcode layouts are handled. Text starting with "@" holds the number
                         // at index 1 and the expiry at index 12. Otherwise the transaction number
                         // comes first and nationality is fixed in code. A layout with too few
                         // fields throws IndexOutOfRange and falls to the catch below.
-                        if (AuxResult.StartsWith("@", StringComparison.Ordinal))
+                        if (result.Text.StartsWith("@", StringComparison.Ordinal))
                         {
                             dniCode = new DNICode();
                             // A seven-digit number, once letters are removed, gets a leading zero
@@ -288,7 +287,7 @@ namespace MimeRel.UI
                             dniCode.issuedDate = resultSplit[7].Trim();
                             dniCode.nationality = "Argentina";
                         }
-                        dniCode.fullCode = AuxResult;
+                        dniCode.fullCode = result.Text;
                         //Inserto Para Traer el Nro de Viaje
                         dniCode.travelNumber = App.Database.TravelNumber;
                     }
@@ -299,12 +298,12 @@ namespace MimeRel.UI
                         dniCode = new DNICode();
                     }
 
-                    NavigationPage qrValidatorPage2 = ((App)App.Current).GetNavigationPage(new QrCodeValidatorPage(dniCode));
-                    qrValidatorPage2.Disappearing += delegate (object sender2, EventArgs e2)
+                    NavigationPage dniValidatorPage = ((App)App.Current).GetNavigationPage(new QrCodeValidatorPage(dniCode));
+                    dniValidatorPage.Disappearing += delegate (object sender, EventArgs e)
                     {
                         ValidateAndLoadScanner();
                     };
-                    await Navigation.PushModalAsync(qrValidatorPage2);
+                    await Navigation.PushModalAsync(dniValidatorPage);
                 }
                 else
                 {

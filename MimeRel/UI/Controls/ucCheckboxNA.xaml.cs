@@ -61,7 +61,7 @@ namespace MimeRel.UI.Controls
         {
             InitializeComponent();
             // Start on the unanswered image, which matches the default null Value.
-            Source = MimeRel.Resources.ImageUtils.GetImage("na.png");
+            Source = NA;
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace MimeRel.UI.Controls
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ucNewsOld : Frame
     {
-        #region.- Proteberties
+        #region Properties
         public static readonly BindableProperty IsReadOnlyProperty = BindableProperty.Create(propertyName: "IsReadOnly",
                                                                                               returnType: typeof(bool),
                                                                                               declaringType: typeof(ucNewsOld),
