@@ -15,19 +15,19 @@ namespace MimeRel.Droid.Service
         }
         
         // Stores notifications received while the app is hidden, so they can be listed later.
-        protected override bool OnNotificationProcessing(Com.OneSignal.Android.OSNotificationReceivedResult p0)
+        protected override bool OnNotificationProcessing(Com.OneSignal.Android.OSNotificationReceivedResult notification)
         {
-            if(!p0.IsAppInFocus){
+            if(!notification.IsAppInFocus){
                 // guardar porque llego una notificación con la app en background
-                if( App.Database.GetMessage(p0.Payload.NotificationID) == null){
+                if( App.Database.GetMessage(notification.Payload.NotificationID) == null){
                     VBNotifMessage message = new VBNotifMessage()
                     {
                         DeliveredDate = DateTime.Now,
-                        Title = p0.Payload.Title,
-                        Message = p0.Payload.Body,
-                        NotificationId = p0.Payload.NotificationID,
+                        Title = notification.Payload.Title,
+                        Message = notification.Payload.Body,
+                        NotificationId = notification.Payload.NotificationID,
                         Opened = false,
-                        ImageURL = p0.Payload.BigPicture,
+                        ImageURL = notification.Payload.BigPicture,
                     };
                     // Saved before the image download, so the message exists even if the download
                     // fails.

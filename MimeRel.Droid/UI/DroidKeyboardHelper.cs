@@ -11,11 +11,10 @@ namespace MimeRel.Droid.UI
         /// </summary>
         public void HideKeyboard()
         {
-            var context = MainActivity.Instance;
-            var inputMethodManager = context?.GetSystemService(Context.InputMethodService) as Android.Views.InputMethods.InputMethodManager;
-            if (inputMethodManager != null && context != null)
+            var activity = MainActivity.Instance;
+            var inputMethodManager = activity?.GetSystemService(Context.InputMethodService) as Android.Views.InputMethods.InputMethodManager;
+            if (inputMethodManager != null && activity != null)
             {
-                var activity = context;
                 // With no focused view the token is null, and the call may not hide the keyboard.
                 var token = activity.CurrentFocus?.WindowToken;
                 inputMethodManager.HideSoftInputFromWindow(token, Android.Views.InputMethods.HideSoftInputFlags.None);

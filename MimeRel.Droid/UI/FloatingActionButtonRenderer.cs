@@ -29,33 +29,33 @@ namespace MimeRel.Droid.UI
                 return;
             }
             // A new native button is created on every element change.
-            var oldFab = new FloatingActionButton(this.Context);
+            var fab = new FloatingActionButton(this.Context);
 
-            ViewCompat.SetBackgroundTintList(oldFab, ColorStateList.ValueOf(Element.ButtonColor.ToAndroid()));
-            oldFab.UseCompatPadding = true;
+            ViewCompat.SetBackgroundTintList(fab, ColorStateList.ValueOf(Element.ButtonColor.ToAndroid()));
+            fab.UseCompatPadding = true;
 
 
 
-            // The cast throws if Image is not a FileImageSource; a null Image leaves no icon.
-            var source = (FileImageSource)((Xamarin.Forms.Button)Element).Image;
+            // A null Image leaves no icon.
+            var source = Element.Image;
             var imageSrc = source?.File;
 
-            oldFab.SetScaleType(ImageView.ScaleType.CenterInside);
+            fab.SetScaleType(ImageView.ScaleType.CenterInside);
             // Size 0 selects the standard (normal) FAB size.
-            oldFab.Size = 0;
+            fab.Size = 0;
 
             // set icon  
             if (imageSrc != null)
             {
                 // Refreshes resource IDs before the drawable name is resolved to an ID.
                 ResourceIdManager.UpdateIdValues();
-                oldFab.SetImageResource(MainActivity.Instance.GetDrawableResourceId(imageSrc));
+                fab.SetImageResource(MainActivity.Instance.GetDrawableResourceId(imageSrc));
 
             }
 
             // set clicked  
-            oldFab.Click += Fab_Click;
-            SetNativeControl(oldFab);
+            fab.Click += Fab_Click;
+            SetNativeControl(fab);
         }
         protected override void OnLayout(bool changed, int l, int t, int r, int b)
         {
@@ -74,7 +74,7 @@ namespace MimeRel.Droid.UI
 
             if (e.PropertyName == nameof(Element.Image))
             {
-                var source = (FileImageSource)((Xamarin.Forms.Button)Element).Image;
+                var source = Element.Image;
                 var fileName = source?.File;
                     
                 // A null file name leaves the current icon unchanged.

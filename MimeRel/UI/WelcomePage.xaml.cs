@@ -79,14 +79,14 @@ namespace MimeRel.UI
                                     // The window opens HorasAntes before departure and closes
                                     // HorasDespues after arrival; with 2 and 1, a trip from 10:00
                                     // to 14:00 is kept from 08:00 to 15:00, edges included.
-                                    DateTime fechaIncioAu = item.FechaSale.AddHours(-horasAntes);
-                                    DateTime fechaFinAu = item.FechaLlega.AddHours(horasDespues);
+                                    DateTime fechaInicio = item.FechaSale.AddHours(-horasAntes);
+                                    DateTime fechaFin = item.FechaLlega.AddHours(horasDespues);
 
                                     DateTime ahora = System.DateTime.Now;
-                                    int ret = System.DateTime.Compare(fechaIncioAu, ahora);
-                                    int ret1 = System.DateTime.Compare(fechaFinAu, ahora);
+                                    int inicial = System.DateTime.Compare(fechaInicio, ahora);
+                                    int final = System.DateTime.Compare(fechaFin, ahora);
 
-                                    if (ret <= 0 && ret1 >= 0)
+                                    if (inicial <= 0 && final >= 0)
                                     {
                                         viajes.Add(item);
                                     }
