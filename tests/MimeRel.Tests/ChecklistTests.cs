@@ -55,8 +55,6 @@ namespace MimeRel.Tests
                 "tap itms/3/chkNA", "tap itms/4/chkNA", "tap itms/5/chkNA", "tap btnSend");
         }
 
-        // ---- one test a job ----
-
         [Fact]
         public void NewChecklistIsAnsweredByTapsSentAndItsAuthorFixesTheFailedPoint()
         {
@@ -223,8 +221,6 @@ namespace MimeRel.Tests
                 Assert.Contains("[btnOpenOld: Novedades anteriores]", screen);
             }
         }
-
-        // ---- the rules and error paths those jobs rest on ----
 
         [Fact]
         public void AnotherDriversChecklistIsReadOnlyWithItsAuthorAndNoFix()

@@ -25,8 +25,6 @@ namespace MimeRel.Tests
             return app.Run("type txtPassword nueva1", "tap btnLogin");
         }
 
-        // ---- one test a job ----
-
         [Fact]
         public void SignInRemembersTheDriverAndOpensHisTrips()
         {
@@ -202,8 +200,6 @@ namespace MimeRel.Tests
                 Assert.False(Com.OneSignal.OneSignal.Current.Tags.ContainsKey("travelNumber"));
             }
         }
-
-        // ---- the rules and error paths those jobs rest on ----
 
         [Fact]
         public void SignInShowsTheServersMessageForAWrongPasswordAndTheConnectionAlertWithoutServer()

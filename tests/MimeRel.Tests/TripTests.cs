@@ -60,7 +60,7 @@ namespace MimeRel.Tests
             return trip["Butacas"].AsArray().First(s => (int)s["Butaca"] == number);
         }
 
-        // ---- job 1: the tabs ----
+        // ---- the tabs ----
 
         [Fact]
         public void TabsSwitchActivatePagesAskBeforeLeavingAndOpenSettings()
@@ -116,7 +116,7 @@ namespace MimeRel.Tests
             }
         }
 
-        // ---- job 2: the stops ----
+        // ---- the stops ----
 
         [Fact]
         public void StopsShowTheirCountsNavigateWithWazeOrOfferItAndRefresh()
@@ -153,7 +153,7 @@ namespace MimeRel.Tests
             }
         }
 
-        // ---- job 3: the passengers of a stop ----
+        // ---- the passengers of a stop ----
 
         [Fact]
         public void StopPassengersOpenTheirDetailWithLuggage()
@@ -212,7 +212,7 @@ namespace MimeRel.Tests
             }
         }
 
-        // ---- job 4: the route sheet ----
+        // ---- the route sheet ----
 
         [Fact]
         public void RouteSheetTogglesRowsAndOpensLuggageSearchAndCnrt()
@@ -247,7 +247,7 @@ namespace MimeRel.Tests
             }
         }
 
-        // ---- job 5: CNRT ----
+        // ---- CNRT ----
 
         [Fact]
         public void CnrtShowsTheTripsCodeAndItsButtonBringsTheScanner()
@@ -287,7 +287,7 @@ namespace MimeRel.Tests
             }
         }
 
-        // ---- job 6: catering ----
+        // ---- catering ----
 
         [Fact]
         public void CateringListsTogglesDetailsAndRefreshes()
@@ -343,7 +343,7 @@ namespace MimeRel.Tests
             }
         }
 
-        // ---- job 7: more options ----
+        // ---- more options ----
 
         [Fact]
         public void MoreOptionsOpensEachPageItLists()
@@ -365,7 +365,7 @@ namespace MimeRel.Tests
             }
         }
 
-        // ---- job 8: settings ----
+        // ---- settings ----
 
         [Fact]
         public void SettingsSaveBackgroundValidationAndWarnWhileTheCameraIsNotAllowed()
